@@ -1,0 +1,29 @@
+namespace Gymnast
+{
+    /// <summary>
+    /// Kinds of physics bodies; the gymnast's body parts come first, then the apparatus and the
+    /// scenery.
+    /// </summary>
+    internal enum PhysicsObjectType
+    {
+        // gymnast objects
+        GymnastTorso,
+        GymnastArm,
+        GymnastHand,
+        GymnastHead,
+        GymnastPelvis,
+        GymnastFemur,
+        GymnastCalf,
+        GymnastFoot,
+        // props
+        Bar,
+        SliderBar,
+        SpringBar,
+        Trapeze,
+        FerrisWheel,
+        BambooBar,
+        Wall,
+        Mat,
+        Ground
+    }
+}

@@ -89,9 +89,8 @@ namespace Dorsalix
             if (!forceXInput)
             {
                 DirectInputGamepad.ReloadGamepads();
-                // The DirectInput index starts at the XInput count. With one XInput pad and three
-                // DirectInput pads, only DirectInput pads 1 and 2 are added, so pad 0 is left out.
-                for (int i = mDevices.Count; i < DirectInputGamepad.Gamepads.Count; i++)
+                // Every DirectInput pad is added after the XInput pads, with its own index.
+                for (int i = 0; i < DirectInputGamepad.Gamepads.Count; i++)
                 {
                     mDevices.Add(new DeviceDetails(ConnectedDevice.DirectInput, i));
                 }
@@ -182,13 +181,12 @@ namespace Dorsalix
         {
             if (deviceID >= 0 && deviceID < mDevices.Count)
             {
-                // This passes the list index as the XInput slot and as the DirectInput index,
-                // rather than details.deviceID.
+                // The device's own id is its XInput slot or its DirectInput index.
                 if (mDevices[deviceID].deviceType == ConnectedDevice.XInput)
                 {
-                    return GamePad.GetCapabilities(_intToPlayerIndex(deviceID)).GamePadType.ToString();
+                    return GamePad.GetCapabilities(_intToPlayerIndex(mDevices[deviceID].deviceID)).GamePadType.ToString();
                 }
-                return DirectInputGamepad.Gamepads[deviceID].ProductName;
+                return DirectInputGamepad.Gamepads[mDevices[deviceID].deviceID].ProductName;
             }
             // This text is returned for any ID outside the list.
             return "No Controller Found";

@@ -199,6 +199,7 @@ namespace Gymnast
 
             // Real elapsed time, in seconds, drives every screen update.
             ScreenManager.update((float)gameTime.ElapsedRealTime.TotalSeconds);
+            SoundManager.Update();
 
             base.Update(gameTime);
         }

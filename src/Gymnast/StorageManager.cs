@@ -29,9 +29,17 @@ namespace Gymnast
         {
 
         }
+        /// <summary>
+        /// Removes everything saved under UserFiles (records, replays, levels) and the records
+        /// held in memory; the folder itself stays, ready for new saves.
+        /// </summary>
         public static void clearAll()
         {
-
+            foreach (string dir in Directory.GetDirectories(mPath))
+                Directory.Delete(dir, true);
+            foreach (string file in Directory.GetFiles(mPath))
+                File.Delete(file);
+            LevelRecords.Records.Clear();
         }
 
         public static string Path { get { return mPath; } }

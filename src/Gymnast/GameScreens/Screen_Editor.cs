@@ -925,6 +925,7 @@ namespace Gymnast.GameScreens
                         GameSettings.setSetting("EditorSaveFile", ((Menu_TextInput)mMenu.findMenu(12)).Text);
 
                         string tempFName = StorageManager.Path + "/Levels/_temp.tmp";
+                        Directory.CreateDirectory(StorageManager.Path + "/Levels");
                         mBase.saveLevel(tempFName);
 
                         // Test play always uses the "Stripes" character, which is the same set

@@ -235,6 +235,7 @@ namespace Gymnast.GameScreens
                     if ( nav == Menu.Navigation.OK ) //only do this stuff if we hit a button
                     {
                         GameSettings.setSetting("GameMode", "Circus");
+                        GameSettings.setSetting("Multiplayer", false);
                         GameSettings.setSetting("MultiplayerSelect", 0);
                         exiting = true;
                         mBase.CamGoalPos = new Vector2(-0.5f, 3.5f);
@@ -271,6 +272,7 @@ namespace Gymnast.GameScreens
                     if (nav == Menu.Navigation.OK) //only do this stuff if we hit a button
                     {
                         GameSettings.setSetting("GameMode", "Gymnastics");
+                        GameSettings.setSetting("Multiplayer", false);
                         GameSettings.setSetting("MultiplayerSelect", 0);
                         // Gymnastics always uses the fixed gym level.
                         GameSettings.setSetting( "SelectedLevel", FileFinder.getFullPathTo( "Content/Levels/gym.level" ) );
@@ -324,8 +326,6 @@ namespace Gymnast.GameScreens
                 case 11: //clear data
                     if (nav == Menu.Navigation.OK)
                     {
-                        // After clearing, the in-memory LevelRecords are still held and no longer
-                        // match the storage.
                         StorageManager.clearAll();
                         SoundManager.Play("CLICK");
                     }

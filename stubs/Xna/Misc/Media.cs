@@ -1,0 +1,8 @@
+// A stand-in for the Media namespace of XNA Framework 3.1: the game imports it and calls nothing in
+// it, so it holds one empty placeholder.
+namespace Microsoft.Xna.Framework.Media
+{
+    internal static class Placeholder
+    {
+    }
+}

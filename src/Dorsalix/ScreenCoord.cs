@@ -47,6 +47,11 @@ namespace Dorsalix
             return temp;
         }
 
+        public Vector2 toScreen()
+        {
+            return toScreen(this);
+        }
+
         /// <summary>
         /// Clamps into a centred safe area; safePercent 0.9 on 1280x720 keeps X in 64..1216 and Y
         /// in 36..684.
@@ -79,6 +84,11 @@ namespace Dorsalix
                 (int)(sBotRight.X - sTopLeft.X),
                 (int)(sBotRight.Y - sTopLeft.Y)
                 );
+        }
+
+        public Rectangle toRectangle(ScreenCoord botRight)
+        {
+            return toRectangle(this, botRight);
         }
 
         public static Rectangle toRectangleSafe(ScreenCoord topLeft, ScreenCoord botRight, float safePercent)

@@ -500,5 +500,208 @@ namespace Dorsalix.MenuSystem
             set { mDescription = value; }
         }
     }
+
+    public class Menu_Value : Menu
+    {
+        protected float mValue;
+        protected float mMin;
+        protected float mMax;
+        protected float mStep;
+
+        public Menu_Value( string name ) : base( name ) { }
+
+        /// <summary>
+        /// Left and Right step the value by Step, kept within Min..Max, before the handlers run.
+        /// Setting Value directly does not clamp it.
+        /// </summary>
+        public override bool triggerLeft()
+        {
+            mValue = MathHelper.Clamp( mValue - mStep, mMin, mMax );
+            base.triggerLeft();
+            return true;
+        }
+
+        public override bool triggerRight()
+        {
+            mValue = MathHelper.Clamp( mValue + mStep, mMin, mMax );
+            base.triggerRight();
+            return true;
+        }
+
+        public override string getDisplayText()
+        {
+            return mName + ": " + mValue.ToString( "0.##" );
+        }
+
+        public float Value
+        {
+            get { return mValue; }
+            set { mValue = value; }
+        }
+
+        public float Min
+        {
+            get { return mMin; }
+            set { mMin = value; }
+        }
+
+        public float Max
+        {
+            get { return mMax; }
+            set { mMax = value; }
+        }
+
+        public float Step
+        {
+            get { return mStep; }
+            set { mStep = value; }
+        }
+    }
+
+    public class Menu_TimeSpan : Menu
+    {
+        protected TimeSpan mValue;
+        protected TimeSpan mMin;
+        protected TimeSpan mMax;
+        protected TimeSpan mStep;
+
+        public Menu_TimeSpan( string name ) : base( name ) { }
+
+        /// <summary>
+        /// Steps like Menu_Value, by Step within Min..Max.
+        /// </summary>
+        public override bool triggerLeft()
+        {
+            mValue = ( mValue - mStep < mMin ) ? mMin : mValue - mStep;
+            base.triggerLeft();
+            return true;
+        }
+
+        public override bool triggerRight()
+        {
+            mValue = ( mValue + mStep > mMax ) ? mMax : mValue + mStep;
+            base.triggerRight();
+            return true;
+        }
+
+        public override string getDisplayText()
+        {
+            return mName + ": " + MathHelpers.timeSpanToString( mValue );
+        }
+
+        public TimeSpan Value
+        {
+            get { return mValue; }
+            set { mValue = value; }
+        }
+
+        public TimeSpan Min
+        {
+            get { return mMin; }
+            set { mMin = value; }
+        }
+
+        public TimeSpan Max
+        {
+            get { return mMax; }
+            set { mMax = value; }
+        }
+
+        public TimeSpan Step
+        {
+            get { return mStep; }
+            set { mStep = value; }
+        }
+    }
+
+    public class Menu_Color : Menu
+    {
+        protected Color mColor;
+
+        public Menu_Color( string name ) : base( name ) { }
+
+        public Color Color
+        {
+            get { return mColor; }
+            set { mColor = value; }
+        }
+    }
+
+    public class Menu_Vector3 : Menu
+    {
+        /// <summary>
+        /// The three components are Menu_Value children X, Y and Z, in that order.
+        /// </summary>
+        public Menu_Vector3( string name ) : base( name )
+        {
+            addChild( new Menu_Value( "X" ) );
+            addChild( new Menu_Value( "Y" ) );
+            addChild( new Menu_Value( "Z" ) );
+        }
+
+        public Vector3 Vector
+        {
+            get { return new Vector3( ( (Menu_Value)mChildren[0] ).Value, ( (Menu_Value)mChildren[1] ).Value, ( (Menu_Value)mChildren[2] ).Value ); }
+            set
+            {
+                ( (Menu_Value)mChildren[0] ).Value = value.X;
+                ( (Menu_Value)mChildren[1] ).Value = value.Y;
+                ( (Menu_Value)mChildren[2] ).Value = value.Z;
+            }
+        }
+    }
+
+    public class Menu_DropList : Menu
+    {
+        public struct DropItem
+        {
+            public string name;
+            public int id;
+        }
+
+        /// <summary>
+        /// The entry last given OK; null while nothing is chosen.
+        /// </summary>
+        protected Menu mSelectedItem;
+
+        public Menu_DropList( string name, DropItem[] items ) : base( name )
+        {
+            foreach ( DropItem di in items )
+                addDropItem( di, null, Navigation.OK );
+        }
+
+        public void clearDropItems()
+        {
+            clearChildren();
+            mSelectedItem = null;
+        }
+
+        /// <summary>
+        /// Appends an entry Menu( name, id ). OK on it makes it SelectedItem before e runs.
+        /// </summary>
+        public void addDropItem( DropItem di, MenuEvent e, Navigation nav )
+        {
+            Menu m = new Menu( di.name, di.id );
+            m.addEvent( itemChosen, Navigation.OK );
+            if ( e != null )
+                m.addEvent( e, nav );
+            addChild( m );
+        }
+
+        private void itemChosen( Menu m, Navigation nav )
+        {
+            mSelectedItem = m;
+        }
+
+        public override string getDisplayText()
+        {
+            return ( mSelectedItem == null ) ? mName : mName + ": " + mSelectedItem.Name;
+        }
+
+        public Menu SelectedItem
+        {
+            get { return mSelectedItem; }
+        }
+    }
     #endregion
 }

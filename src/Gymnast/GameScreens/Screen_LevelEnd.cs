@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Dorsalix;
+using MenuSystem = Dorsalix.MenuSystem;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework;

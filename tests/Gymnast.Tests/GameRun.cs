@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 
 namespace Gymnast.Tests
 {
@@ -59,6 +60,17 @@ namespace Gymnast.Tests
                 p.WaitForExit(120000);
             }
             return Output;
+        }
+
+        /// <summary>
+        /// n presses of one button, each followed by a frame with nothing held.
+        /// </summary>
+        public static string press(string button, int n = 1)
+        {
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < n; i++)
+                sb.Append(button + "\n\n");
+            return sb.ToString();
         }
 
         public string Log { get { return File.ReadAllText(Path.Combine(Folder, "debugLog.txt")); } }

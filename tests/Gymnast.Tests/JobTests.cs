@@ -2,10 +2,10 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
+using static Gymnast.Tests.GameRun;
 
 namespace Gymnast.Tests
 {
@@ -14,17 +14,6 @@ namespace Gymnast.Tests
     /// </summary>
     public class JobTests
     {
-        /// <summary>
-        /// n presses of one button, each followed by a frame with nothing held.
-        /// </summary>
-        static string press(string button, int n = 1)
-        {
-            StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < n; i++)
-                sb.Append(button + "\n\n");
-            return sb.ToString();
-        }
-
         // The title menu after it appears; Options opened from it; Gymnastics with its gymnast chosen
         // and the level running; Circus on the last (custom) level of the list.
         const string Title = "90\n";

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
+using static Gymnast.Tests.GameRun;
 
 namespace Gymnast.Tests
 {
@@ -11,17 +12,6 @@ namespace Gymnast.Tests
     /// </summary>
     public class ReplayJobTests
     {
-        /// <summary>
-        /// n presses of one button, each followed by a frame with nothing held.
-        /// </summary>
-        static string press(string button, int n = 1)
-        {
-            StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < n; i++)
-                sb.Append(button + "\n\n");
-            return sb.ToString();
-        }
-
         /// <summary>
         /// Asserts that the texts were drawn in this order and returns where each was found.
         /// </summary>
@@ -86,6 +76,8 @@ namespace Gymnast.Tests
                 ": Delete this replay?", ": Replay Select\n144,178: WHEEL\n144,202: ");
             Assert.DoesNotContain("Delete replay", shown.Substring(0, at[1]));
             Assert.DoesNotContain("MINE", shown.Substring(at[6]));
+            // The bundled replay selected after the delete cannot be deleted.
+            Assert.DoesNotContain("Delete replay", shown.Substring(at[5]));
             Assert.Empty(Directory.GetFiles(run.UserFile("Replays")));
             Assert.DoesNotContain("EXCEPTION", run.Log);
         }

@@ -1,8 +1,8 @@
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Gymnast.Tests.GameRun;
 
 namespace Gymnast.Tests
 {
@@ -11,17 +11,6 @@ namespace Gymnast.Tests
     /// </summary>
     public class RuleTests
     {
-        /// <summary>
-        /// n presses of one button, each followed by a frame with nothing held.
-        /// </summary>
-        static string press(string button, int n = 1)
-        {
-            StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < n; i++)
-                sb.Append(button + "\n\n");
-            return sb.ToString();
-        }
-
         // The title menu after it appears, then Options opened.
         const string Title = "90\n";
         static readonly string Options = Title + press("Down", 6) + press("A");

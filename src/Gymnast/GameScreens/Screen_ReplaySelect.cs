@@ -160,6 +160,7 @@ namespace Gymnast.GameScreens
                     // After removal, selection falls back to the first entry, which again assumes
                     // the menu still has a child.
                     mReplay = mMenu.getChildAt(0);
+                    mDeleteOK = mReplay.MenuID >= 500;
                 }
 
                 mDeleting = false;

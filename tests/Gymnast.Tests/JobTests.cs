@@ -81,6 +81,26 @@ namespace Gymnast.Tests
         }
 
         [Fact]
+        public void GymnasticsRestOnTheBarHoldsAndSucceeds()
+        {
+            GameRun run = new GameRun();
+
+            // Swing over the bar, let go with the arm across it, rest, catch again and hang.
+            string shown = run.play(Title + press("Down", 2) + "A\n150\nA\n109\n"
+                + "94 L=0,1 R=-0.2,0.346\n18 L=0.5,-0.866 R=0.966,0.259\n107 L=0.174,-0.985 R=0.966,0.259\n"
+                + "125 L=-0.342,0.94 R=-0.181,0.676\n24 L=0,1 R=0.676,0.181\n72 L=-0.707,0.707 R=-0.181,-0.676\n"
+                + "51 L=0.174,-0.985 R=0.181,-0.676\n45 R=-0.259,0.966\n4 L=0.174,-0.985 R=-0.212,-0.212 RT\n"
+                + "96 L=1,0 R=0,-1\n14 L=0,1 R=0.3,0 show\n100 L=0,1 R=0.3,0\n20 L=0,1 R=0.3,0 show\n"
+                + "160 L=0,1 R=0.3,0\n30 show\n");
+
+            int hold = shown.IndexOf(": Hold it!");
+            int bonus = shown.IndexOf(": No slow-mo bonus!");
+            Assert.True(hold > 0 && bonus > hold);
+            Assert.Contains(": Your Score", shown.Substring(bonus));
+            Assert.Contains("name=\"gym\"", File.ReadAllText(run.UserFile("high.scores")));
+        }
+
+        [Fact]
         public void GymnasticsGroundHitEndsInFailure()
         {
             GameRun run = new GameRun();

@@ -541,19 +541,16 @@ namespace Dorsalix.MenuSystem
 
         public float Min
         {
-            get { return mMin; }
             set { mMin = value; }
         }
 
         public float Max
         {
-            get { return mMax; }
             set { mMax = value; }
         }
 
         public float Step
         {
-            get { return mStep; }
             set { mStep = value; }
         }
     }
@@ -597,19 +594,16 @@ namespace Dorsalix.MenuSystem
 
         public TimeSpan Min
         {
-            get { return mMin; }
             set { mMin = value; }
         }
 
         public TimeSpan Max
         {
-            get { return mMax; }
             set { mMax = value; }
         }
 
         public TimeSpan Step
         {
-            get { return mStep; }
             set { mStep = value; }
         }
     }
@@ -622,7 +616,6 @@ namespace Dorsalix.MenuSystem
 
         public Color Color
         {
-            get { return mColor; }
             set { mColor = value; }
         }
     }
@@ -641,7 +634,6 @@ namespace Dorsalix.MenuSystem
 
         public Vector3 Vector
         {
-            get { return new Vector3( ( (Menu_Value)mChildren[0] ).Value, ( (Menu_Value)mChildren[1] ).Value, ( (Menu_Value)mChildren[2] ).Value ); }
             set
             {
                 ( (Menu_Value)mChildren[0] ).Value = value.X;

@@ -30,13 +30,6 @@ namespace Microsoft.Xna.Framework.Audio
             globals[name] = value;
         }
 
-        public float GetGlobalVariable(string name)
-        {
-            float value;
-            globals.TryGetValue(name, out value);
-            return value;
-        }
-
         public void Dispose()
         {
         }
@@ -128,13 +121,6 @@ namespace Microsoft.Xna.Framework.Audio
         public void SetVariable(string name, float value)
         {
             variables[name] = value;
-        }
-
-        public float GetVariable(string name)
-        {
-            float value;
-            variables.TryGetValue(name, out value);
-            return value;
         }
 
         public void Dispose()

@@ -30,6 +30,7 @@ namespace Dorsalix
         {
             graphicsDevice = d;
             content = c;
+            mScreenEffect = content.Load<Effect>("Effects/TexturedNoLighting");
             mSpriteBatch = new SpriteBatch(d);
             PresentationParameters pp = graphicsDevice.PresentationParameters;
             // Sized and formatted from the back buffer so the whole scene fits; a back-buffer

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Dorsalix;
 using Dorsalix.MenuSystem;
 using Microsoft.Xna.Framework;
@@ -88,6 +89,22 @@ namespace Gymnast.Tests
             Assert.Equal(6, g.Events.FindAll(e => e == "Left Menus-LevelSelectGoalReleases").Count);
             Assert.Equal(new[] { "Cancel Menus-LevelSelectGoalReleases", "Cancel Menus-Goals", "Cancel Menus-File" },
                 g.Events.GetRange(19, 3));
+        }
+
+        [Fact]
+        public void CommentsInAMenuFileAreSkipped()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<MenuSet name='Test'><!-- file --><Menu name='File' id='1'><!-- save -->"
+                + "<Menu name='Save' id='2'/></Menu><Menu name='Tint' id='3' type='Vector3'><!-- red -->"
+                + "<Value x='1' y='0.5' z='0'/></Menu></MenuSet>");
+
+            Menu root = XMLMenuLoader.loadFromXML(file);
+
+            Assert.Equal(2, root.ChildCount);
+            Assert.Equal("Save", root.findMenu(1).getChildAt(0).Name);
+            Menu tint = root.findMenu(3);
+            Assert.Equal(new[] { 1f, 0.5f, 0f }, new[] { 0, 1, 2 }.Select(i => ((Menu_Value)tint.getChildAt(i)).Value));
         }
     }
 }

@@ -25,15 +25,15 @@ namespace Dorsalix.MenuSystem
 
             Menu mar = new Menu( menuName );
 
-            // Children are cast straight to XmlElement, so a comment or text node directly under
-            // the root makes the cast throw.
-            XmlElement current = (XmlElement)root.FirstChild;
+            // Comment and text nodes among the children are skipped, as are elements other than
+            // Menu.
+            XmlNode current = root.FirstChild;
             while ( current != null )
             {
                 if( current.Name == "Menu" )
-                    parseMenu( current, mar, me, navs );
+                    parseMenu( (XmlElement)current, mar, me, navs );
 
-                current = (XmlElement)current.NextSibling;
+                current = current.NextSibling;
             }
 
             return mar;
@@ -110,12 +110,12 @@ namespace Dorsalix.MenuSystem
                 case "Vector3":
                     m = new Menu_Vector3( name );
 
-                    XmlNodeList nodeList = current.ChildNodes;
+                    // Only the child elements are read, so comments inside a Vector3 menu are
+                    // skipped.
+                    XmlNodeList nodeList = current.SelectNodes( "*" );
 
                     foreach( XmlNode node in nodeList )
                     {
-                        // Every child node is cast to XmlElement, so whitespace or comment nodes
-                        // inside a Vector3 menu would throw here.
                         XmlElement el = (XmlElement)node;
 
                         Vector3 v = XmlValueParser.parseVector3( el );
@@ -182,12 +182,12 @@ namespace Dorsalix.MenuSystem
 
             // Nested Menu elements recurse with this menu as parent; other element names are
             // skipped.
-            current = (XmlElement)current.FirstChild;
-            while ( current != null )
+            XmlNode child = current.FirstChild;
+            while ( child != null )
             {
-                if ( current.Name == "Menu" ) parseMenu( current, m, me, navs );
+                if ( child.Name == "Menu" ) parseMenu( (XmlElement)child, m, me, navs );
 
-                current = (XmlElement)current.NextSibling;
+                child = child.NextSibling;
             }
         }
     }

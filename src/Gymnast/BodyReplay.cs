@@ -129,6 +129,7 @@ namespace Gymnast
         public override void clearKeyframes()
         {
             frames.Clear();
+            lastFrame = 0;
         }
 
         //update all props from time values.
@@ -275,7 +276,7 @@ namespace Gymnast
         {
             // The frames are cleared before the name check, so a mismatched element leaves the
             // replay empty and returns 0.
-            frames.Clear();
+            clearKeyframes();
             float maxTime = 0.0f;
 
             //check name.

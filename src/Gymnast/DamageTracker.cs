@@ -93,8 +93,8 @@ namespace Gymnast
             {
                 System.Xml.XmlElement fElem = doc.CreateElement("Keyframe");
                 Dorsalix.XmlValueParser.insert(fElem, k.time, "time");
-                // Only time and damage are saved; the dead flag is not written here.
                 Dorsalix.XmlValueParser.insert(fElem, k.damage, "damage");
+                Dorsalix.XmlValueParser.insert(fElem, k.dead, "dead");
                 root.AppendChild(fElem);
             }
 
@@ -109,8 +109,8 @@ namespace Gymnast
             System.Xml.XmlNodeList nl = elem.ChildNodes;
             foreach (System.Xml.XmlElement e in nl)
             {
-                // The dead flag is not in the XML, so every loaded frame has it false.
-                frames.Add(new Keyframe(Dorsalix.XmlValueParser.parseFloat(e, "time"), Dorsalix.XmlValueParser.parseFloat(e, "damage"), false));
+                // A frame without the dead attribute loads as alive.
+                frames.Add(new Keyframe(Dorsalix.XmlValueParser.parseFloat(e, "time"), Dorsalix.XmlValueParser.parseFloat(e, "damage"), Dorsalix.XmlValueParser.parseBool(e, "dead", false)));
                 highestT = Math.Max(highestT, frames[frames.Count - 1].time);
             }
 
@@ -123,20 +123,20 @@ namespace Gymnast
             {
                 writer.Write(k.time);
                 writer.Write(k.damage);
+                writer.Write(k.dead);
             }
         }
 
         public override float buildFromBinary(System.IO.BinaryReader reader, uint length)
         {
             clearKeyframes();
-            // Records are two floats, 8 bytes, matching getBinaryLength; the dead flag is not in
-            // the binary form either.
-            int num = (int)length / (sizeof(float) + sizeof(float));
+            // Records are two floats and the dead flag, 9 bytes, matching getBinaryLength.
+            int num = (int)length / (sizeof(float) + sizeof(float) + sizeof(bool));
             float highest = 0.0f;
 
             for (int i = 0; i < num; i++)
             {
-                frames.Add(new Keyframe(reader.ReadSingle(), reader.ReadSingle(), false));
+                frames.Add(new Keyframe(reader.ReadSingle(), reader.ReadSingle(), reader.ReadBoolean()));
                 highest = Math.Max(highest, frames[frames.Count - 1].time);
             }
 
@@ -145,7 +145,7 @@ namespace Gymnast
 
         public override uint getBinaryLength()
         {
-            return (uint)(sizeof(float) + sizeof(float)) * (uint)frames.Count;
+            return (uint)(sizeof(float) + sizeof(float) + sizeof(bool)) * (uint)frames.Count;
         }
 
         private class Keyframe

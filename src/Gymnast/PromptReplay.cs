@@ -113,8 +113,8 @@ namespace Gymnast
                 len += sizeof(float);               // size
                 len++;                              // message length
                 // Counts characters as bytes, which holds only while every character writes as one
-                // byte in the writer's encoding.
-                len += (uint)k.message.Length;      // message
+                // byte in the writer's encoding. At most 255 are written, as the prefix is one byte.
+                len += (uint)Math.Min(k.message.Length, 255);      // message
             }
 
             return len;
@@ -124,6 +124,8 @@ namespace Gymnast
         {
             uint count = 0;
             float ret = 0.0f;
+            // Clears first so loading twice does not duplicate prompts.
+            mKeyframes.Clear();
             // Reads whole keyframes until the declared length is used up; a length that splits a
             // record makes it read into the next object's data.
             while ( count < length )
@@ -154,10 +156,10 @@ namespace Gymnast
                 writer.Write(k.size);
 
                 char[] chars = k.message.ToCharArray();
-                // The length prefix is one byte, so messages over 255 characters get a wrapped
-                // prefix and will not read back correctly.
-                writer.Write((byte)chars.Length);
-                writer.Write(chars);
+                // The length prefix is one byte, so a message over 255 characters is cut to 255
+                // and the data after it still reads back.
+                writer.Write((byte)Math.Min(chars.Length, 255));
+                writer.Write(chars, 0, Math.Min(chars.Length, 255));
             }
         }
     }

@@ -74,14 +74,13 @@ namespace Gymnast
             // setup some vars needed to build our past time->new time vector
 
             float oldtime = mCurrentTime;       // save for later...
-            // Clamped to 0..end time, but objects get the raw time, so a seek past the end still
-            // fires keyframes beyond the end.
+            // Clamped to 0..end time, and objects get the clamped time, so they match the clock.
             mCurrentTime = Microsoft.Xna.Framework.MathHelper.Clamp(time, 0.0f, mEndTime);
 
             // distribute the message
             for (int i = 0; i < mReplayObjects.Count; i++)
             {
-                mReplayObjects[i].setTime(oldtime, time);
+                mReplayObjects[i].setTime(oldtime, mCurrentTime);
             }
         }
 
@@ -148,7 +147,7 @@ namespace Gymnast
             XmlDocument doc = new XmlDocument();
             // No resolver, so loading never fetches external DTDs or entities.
             doc.XmlResolver = null;
-            doc.Load(fs);
+            using (fs) doc.Load(fs);
 
             mEndTime = mCurrentTime = 0.0f;			// start from scratch
 
@@ -197,9 +196,6 @@ namespace Gymnast
                     obj = (XmlElement)obj.NextSibling;
                 }
             }
-
-
-            fs.Close();
         }
 
         // here's where we do the same thing with a binary file...
@@ -246,7 +242,12 @@ namespace Gymnast
             char[] head = reader.ReadChars(6);		// header
             string s = new string(head, 0, head.Length);
             if (s != "REPLAY")
+            {
+                fs.Close();
                 return;					// if the header isn't there, something is wrong...
+            }
+
+            mEndTime = mCurrentTime = 0.0f;			// start from scratch
 
             int objCounter = 0;
             while (fs.Position < fs.Length)
@@ -264,8 +265,7 @@ namespace Gymnast
                     break;				// if we've overflowed our event objects, stop reading
                 Dorsalix.Logger.writeString("ReplayManager::overwriteWithFileDataBinary() - overwriting data for object type: " + mReplayObjects[objCounter].GetType().Name);
                 float lowest = mReplayObjects[objCounter].buildFromBinary(reader, length);
-                // End time is only raised, and it is not reset here, so an earlier end time
-                // carries over.
+                // End time starts from zero above and is raised to the latest object's end.
                 if (lowest > mEndTime)
                     mEndTime = lowest;
 

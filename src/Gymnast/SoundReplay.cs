@@ -136,6 +136,7 @@ namespace Gymnast
         {
             uint count = 0;
             float ret = 0.0f;
+            mKeyframes.Clear();
             // Loops by consumed bytes; a declared length that does not fall on a record boundary
             // overruns into the next object.
             while (count < length)

@@ -163,6 +163,7 @@ namespace Gymnast
         public override void clearKeyframes()
         {
             frames.Clear();
+            lastFrame = 0;
         }
 
         public override string getName()
@@ -290,7 +291,7 @@ namespace Gymnast
             // Eight bytes per frame, matching getBinaryLength and serializeToBinary.
             uint elements = length / 8;
 
-            frames.Clear();
+            clearKeyframes();
 
             float maxTime = 0.0f;
 
@@ -316,7 +317,7 @@ namespace Gymnast
 
         public override float buildFromXml(XmlElement elem)
         {
-            frames.Clear();
+            clearKeyframes();
 
             XmlNodeList nl = elem.ChildNodes;
 
@@ -326,8 +327,8 @@ namespace Gymnast
 
             }
 
-            //return we have data up to.
-            return frames[frames.Count - 1].time;
+            //return we have data up to; an element with no keyframes gives 0, as in the binary form.
+            return (frames.Count > 0) ? frames[frames.Count - 1].time : 0.0f;
         }
 
         public override uint getBinaryLength()

@@ -883,6 +883,14 @@ namespace Gymnast
                     if (other != null)
                     {
                         other.forceGrab(hitG.Body, hitG, gripR);
+
+                        // Each keeps the other when they share the joint, so either letting go
+                        // frees both.
+                        if (Grabbed && other.gripR == gripR)
+                        {
+                            gripOther = other;
+                            other.gripOther = this;
+                        }
                     }
 
                     // Returning false drops the contact so the grab does not start with a bounce.

@@ -165,17 +165,19 @@ namespace Gymnast
         }
 
         /// <summary>
-        /// Only the circle and cached position move; the track body and joint keep their old pose.
+        /// The track moves and turns with the circle, so the joint keeps the circle on it.
         /// </summary>
         public override void setPosition(Vector2 pos)
         {
             position = pos;
+            staticBody.Position = position;
             body.Position = position + MathHelpers.rotateVector(new Vector2((float)Math.Sin(start) * length / 2.0f, 0), angle);
         }
 
         public override void setAngle(float rot)
         {
             angle = rot;
+            staticBody.Rotation = angle;
             body.Position = position + MathHelpers.rotateVector(new Vector2((float)Math.Sin(start) * length / 2.0f, 0), angle);
         }
 

@@ -232,6 +232,43 @@ namespace Gymnast.Tests
         }
 
         [Fact]
+        public void SliderBarMovedAndTurnedRunsOnItsNewTrack()
+        {
+            // As the editor moves and turns it: to (2, 1), then upright.
+            PhysicsLevel l = new PhysicsLevel("<PhysicsProp type='SliderBar' pos_x='0' pos_y='3' rot='0' rad='0.05' length='2' period='1' start='0'/>");
+            Body bar = l.PropGeom(0, 0).Body;
+            PhysicsLevel.call(l.Props[0], "setPosition", new Vector2(2f, 1f));
+            PhysicsLevel.call(l.Props[0], "setAngle", MathHelper.PiOver2);
+            float min = 1f, max = 1f, off = 0f;
+            l.run(2.5f, () =>
+            {
+                min = Math.Min(min, bar.Position.Y);
+                max = Math.Max(max, bar.Position.Y);
+                off = Math.Max(off, Math.Abs(bar.Position.X - 2f));
+            });
+            Assert.InRange(min, -0.05f, 0.1f);
+            Assert.InRange(max, 1.9f, 2.05f);
+            Assert.InRange(off, 0f, 0.05f);
+        }
+
+        [Fact]
+        public void HandToHandPartnersLetGoTogether()
+        {
+            PhysicsLevel.call(typeof(Game1).Assembly.GetType("Gymnast.GameSettings"), "setSetting", "SelectedCharacter1", "Stripes");
+            PhysicsLevel l = new PhysicsLevel("<Gymnast pos_x='-2' pos_y='2.5'/><Gymnast pos_x='2' pos_y='2.5'/>");
+            object first = l.Gymnasts[0], second = l.Gymnasts[1];
+            Func<object, object> hand = g => g.GetType().GetField("handG", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g);
+
+            // The first one's hand touches the second one's, as the world reports the contact.
+            PhysicsLevel.call(first, "handHit", hand(first), hand(second), null);
+            Assert.True((bool)PhysicsLevel.get(first, "Grabbed") && (bool)PhysicsLevel.get(second, "Grabbed"));
+            PhysicsLevel.call(second, "letGo");
+
+            Assert.False((bool)PhysicsLevel.get(first, "Grabbed"));
+            Assert.False((bool)PhysicsLevel.get(second, "Grabbed"));
+        }
+
+        [Fact]
         public void TrapezeSwingsOnItsRope()
         {
             // Started 0.6 rad out to the right of a rope 2 long.

@@ -28,7 +28,9 @@ namespace Gymnast
         /// </summary>
         public void rebuildTexture()
         {
-            // create texture.
+            // create texture; the one made by an earlier rebuild is released first.
+            if (mTex != null)
+                mTex.Dispose();
             Texture2D tempTex = mContent.Load<Texture2D>(mBaseTexName);
             // A new texture is made because the loaded one is shared through the content manager,
             // and writing into it would recolour every other user of that asset.

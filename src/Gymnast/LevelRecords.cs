@@ -25,7 +25,8 @@ namespace Gymnast
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
             // With no resolver, no external DTDs or entities are fetched while loading.
             doc.XmlResolver = null;
-            doc.Load(fileStream);
+            // The file is closed once read, whatever the load or the checks below do.
+            using (fileStream) doc.Load(fileStream);
             System.Xml.XmlElement root = doc.DocumentElement;
 
             //get the proper root node.
@@ -52,8 +53,6 @@ namespace Gymnast
                     LevelRecords.Records[elem.GetAttribute("name")] = lr;
                 }
             }
-
-            fileStream.Close();
         }
 
         /// <summary>

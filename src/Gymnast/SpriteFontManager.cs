@@ -54,14 +54,16 @@ namespace Gymnast
 
         public static void unloadAll()
         {
-            Dictionary<string, FontData>.Enumerator e = mFontDictionary.GetEnumerator();
+            // The keys are copied first, since writing an entry back ends an enumeration.
+            List<string>.Enumerator e = new List<string>(mFontDictionary.Keys).GetEnumerator();
             while (e.MoveNext())
             {
-                FontData f = e.Current.Value;
+                FontData f = mFontDictionary[e.Current];
                 if (f.font != null)
                 {
-                    // This changes only a struct copy, so the dictionary entries keep their fonts.
+                    // FontData is a struct, so the cleared copy is written back.
                     f.font = null;
+                    mFontDictionary[e.Current] = f;
                 }
             }
         }

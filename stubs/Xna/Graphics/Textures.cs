@@ -11,6 +11,12 @@ namespace Microsoft.Xna.Framework.Graphics
     /// </summary>
     public abstract class Texture
     {
+        /// <summary>
+        /// Releases the texture; the stand-in holds no device memory, so nothing is left to free.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>

@@ -206,6 +206,21 @@ namespace Gymnast.Tests
         }
 
         [Fact]
+        public void DeleteRightAfterAMoveDeletesTheLevelAskedAbout()
+        {
+            GameRun run = withLevel("aaa", Drop);
+            File.WriteAllText(run.UserFile("Levels/bbb.lvl"), Drop);
+
+            // The last custom level, then the one before it and LB at once, before its preview loads; Yes.
+            string shown = run.play(Title + "A\n150\nA\n150\nshow\nUp\n60\nUp\n\nLB\n20\n" + press("Left") + "A\n60\n");
+
+            string asked = shown.IndexOf(": aaa.lvl") < shown.IndexOf(": bbb.lvl") ? "aaa" : "bbb";
+            string other = asked == "aaa" ? "bbb" : "aaa";
+            Assert.False(File.Exists(run.UserFile("Levels/" + asked + ".lvl")));
+            Assert.True(File.Exists(run.UserFile("Levels/" + other + ".lvl")));
+        }
+
+        [Fact]
         public void PlayControlsSlowMotionAndRelease()
         {
             GameRun run = new GameRun();

@@ -63,6 +63,7 @@ namespace Dorsalix.MenuSystem
             {
                 mDisposed = true;
                 Game.Components.Remove( this );
+                mSpriteBatch.Dispose();
             }
             base.Dispose( disposing );
         }

@@ -381,7 +381,7 @@ namespace Gymnast.GameScreens
             FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read);
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(fs);
+            using (fs) doc.Load(fs);
 
             XmlElement root = doc.DocumentElement;
             if (root == null)
@@ -389,7 +389,6 @@ namespace Gymnast.GameScreens
                 return;
             }
             loadLevel(root);
-            fs.Close();
         }
 
         public void loadLevel(XmlElement root)

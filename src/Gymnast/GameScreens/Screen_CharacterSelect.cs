@@ -123,19 +123,19 @@ namespace Gymnast.GameScreens
             if (selected_menu == null)
                 selected_menu = mMenu.getChildAt(0);
 
+            //load previews file.
+            DirectoryInfo info = new DirectoryInfo(Dorsalix.FileFinder.getFullPathTo("Content/Previews"));
+            FileInfo[] files = info.GetFiles("*.bin");
+            // Files are expected to be named PREVIEW-00.bin upward without gaps, since the index
+            // is picked from the count alone; it is counted before the first gymnast is built.
+            mPreviewCount = files.Length;
+
             mCharacterName = selected_menu.Name;
             _buildGymnast();
 
             //build bar.
             Bar barA = new Bar(mBase.World, new Vector2(0, 3.5f), 0.05f);
             mBase.Props.Add(barA);
-
-            //load previews file.
-            DirectoryInfo info = new DirectoryInfo(Dorsalix.FileFinder.getFullPathTo("Content/Previews"));
-            FileInfo[] files = info.GetFiles("*.bin");
-            // Files are expected to be named PREVIEW-00.bin upward without gaps, since the index
-            // is picked from the count alone.
-            mPreviewCount = files.Length;
         }
 
         public override void exit()
@@ -143,6 +143,7 @@ namespace Gymnast.GameScreens
             mMenuRenderer.Dispose();
             mMenuRenderer = null;
             mMenu = null;
+            mSpriteBatch.Dispose();
 
             mBase.clearAll();
         }

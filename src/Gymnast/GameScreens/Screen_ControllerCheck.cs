@@ -49,6 +49,7 @@ namespace Gymnast.GameScreens
 
         public override void exit()
         {
+            spriteBatch.Dispose();
         }
 
         public override bool update(float elapsedSec, bool allowInput)

@@ -35,6 +35,7 @@ namespace Gymnast.GameScreens
         /// Score stuff
         /// 
         private TimeSpan playTime = new TimeSpan(0);
+        private int playSteps = 0;
 
         ///
         /// Display Info
@@ -130,6 +131,7 @@ namespace Gymnast.GameScreens
         public override void exit()
         {
             mBase.clearAll();
+            mSpriteBatch.Dispose();
         }
 
         public override bool update(float elapsedSec, bool allowInput)
@@ -177,9 +179,10 @@ namespace Gymnast.GameScreens
 
                         if (!mBase.GoalReached)
                         {
-                            // The cast truncates 1/120 s to 8 ms, so playTime gains 8 ms per step
-                            // and runs about 4% behind sim time.
-                            playTime += new TimeSpan(0, 0, 0, 0, (int)(mUpdateStep * 1000.0f));
+                            // The steps are counted, so playTime keeps up with sim time to the
+                            // millisecond instead of losing the third of a millisecond in each.
+                            playSteps++;
+                            playTime = new TimeSpan(0, 0, 0, 0, (int)(playSteps * (double)mUpdateStep * 1000.0));
                             mBase.updateScoring(mUpdateStep);
                         }
 
@@ -315,14 +318,12 @@ namespace Gymnast.GameScreens
                         }
 
                         // A torso that has fallen below y = -10 counts as at rest, so a gymnast
-                        // out of the scene still lets the level end.
+                        // out of the scene still lets the level end; it is counted once.
                         if (mBase.Gymnasts[i].TorsoBody.Position.Y < -10.0f)
                         {
                             sleepCount++;
                         }
-
-
-                        if (mBase.Gymnasts[i].Sleeping && !mBase.Gymnasts[i].TorsoBody.IsStatic)
+                        else if (mBase.Gymnasts[i].Sleeping && !mBase.Gymnasts[i].TorsoBody.IsStatic)
                         {
                             sleepCount++;
                         }
@@ -684,6 +685,7 @@ namespace Gymnast.GameScreens
             slowMoCountdown = 0.0f;
             slowMoCount = 0;
             playTime = new TimeSpan(0);
+            playSteps = 0;
             releaseCount = 0;
 
             // Replay objects are added after clearKeyframes, so they take part in this recording.
@@ -763,7 +765,7 @@ namespace Gymnast.GameScreens
             XmlDocument xmlDoc = new XmlDocument();
             // A null resolver keeps external entities and DTDs in the file from being fetched.
             xmlDoc.XmlResolver = null;
-            xmlDoc.Load(fileStream);
+            using (fileStream) xmlDoc.Load(fileStream);
 
             XmlElement root = xmlDoc.DocumentElement;
 
@@ -830,8 +832,7 @@ namespace Gymnast.GameScreens
                 }
             }
 
-            // On a missing data file a dialog is shown and the method returns before
-            // fileStream.Close runs.
+            // On a missing data file a dialog is shown and the method returns.
             if (!File.Exists(datafile))
             {
                 Screen_DialogBox.Question = TextManager.getString("GameErrorNoReplayFile");
@@ -856,12 +857,11 @@ namespace Gymnast.GameScreens
                 g.OnRelease += new Gymnast.GrabDelegate(gymnastRelease);
             }
 
-            fileStream.Close();
-
             mUpdateSpeed = mDefaultUpdateSpeed;
 
             slowMoCountdown = 0.0f;
             playTime = new TimeSpan(0);
+            playSteps = 0;
             releaseCount = 0;
 
             string mode = (string)GameSettings.getSetting("GameMode").setting;

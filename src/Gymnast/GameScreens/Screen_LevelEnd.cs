@@ -265,6 +265,7 @@ namespace Gymnast.GameScreens
             mMenuRenderer.Dispose();
             mMenuRenderer = null;
             mMenu = null;
+            mSpriteBatch.Dispose();
         }
 
         public override bool update(float elapsedSec, bool allowInput)

@@ -228,6 +228,7 @@ namespace Gymnast.GameScreens
             mMenuRenderer = null;
 
             mMenu = null;
+            mSpriteBatch.Dispose();
         }
 
         public override void loadResources(GraphicsDevice d, ContentManager c)
@@ -288,7 +289,7 @@ namespace Gymnast.GameScreens
             if (allowInput)
             {
                 // see if we're currently looking at the correct level!
-                if (mCurrentLevel.Name != mMenuRenderer.CurrentSelection.Name || mForceLoad)
+                if (mCurrentLevel != mMenuRenderer.CurrentSelection || mForceLoad)
                 {
                     // nope?  do a bit of delay to allow the user to fly through the menus without a pause on each one..
                     if (mForceLoad == false && mLoadDelay < 0.5f)
@@ -371,6 +372,9 @@ namespace Gymnast.GameScreens
                 // reopen it.
                 if (pad.Buttons.LeftShoulder == ButtonState.Pressed && mOldPad.Buttons.LeftShoulder == ButtonState.Released && mDeleteOK)
                 {
+                    // The level asked about is the one regainedTop deletes, even when its preview
+                    // has not loaded yet.
+                    mCurrentLevel = mMenuRenderer.CurrentSelection;
                     Screen_DialogBox.Question = TextManager.getString("Menus-LevelSelectDeleteConfirmation");
                     // No is the default result, so closing the dialog any other way leaves the
                     // level in place.

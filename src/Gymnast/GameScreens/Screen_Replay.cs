@@ -64,7 +64,7 @@ namespace Gymnast.GameScreens
         }
 
         public override void exit() {
-
+            mSpriteBatch.Dispose();
         }
 
         public override void loadResources(GraphicsDevice d, ContentManager c) {

@@ -120,6 +120,7 @@ namespace Gymnast.GameScreens
             mMenuRenderer.Dispose();
             mMenuRenderer = null;
             mMenu = null;
+            mSpriteBatch.Dispose();
         }
 
         /// <summary>
@@ -180,7 +181,7 @@ namespace Gymnast.GameScreens
                 DorsalixPadState pad = InputManager.getPadState(PlayerIndex.One);
 
                 // Update delete state
-                if (mMenuRenderer.CurrentSelection.Name != mReplay.Name)
+                if (mMenuRenderer.CurrentSelection != mReplay)
                 {
                     mReplay = mMenuRenderer.CurrentSelection;
                     mDeleteOK = mReplay.MenuID >= 500;

@@ -111,8 +111,8 @@ namespace Gymnast.GameScreens
             vert.Add(new Vector2(-width * 0.375f, -height * 0.5f));
 
             // The grid cell size is worked out from the vertex bounds before the geom is made.
-            GeomFactory.Instance.CalculateGridCellSizeFromAABB(vert);
-            Geom g = new Geom(body, vert, Vector2.Zero, 0.0f, 0.03f);
+            float gridCellSize = GeomFactory.Instance.CalculateGridCellSizeFromAABB(vert);
+            Geom g = new Geom(body, vert, Vector2.Zero, 0.0f, gridCellSize);
             world.Add(g);
             return g;
         }

@@ -30,6 +30,13 @@ namespace Microsoft.Xna.Framework.Graphics
         {
         }
 
+        /// <summary>
+        /// Releases the batch; the stand-in holds no device resources.
+        /// </summary>
+        public void Dispose()
+        {
+        }
+
         public void Draw(Texture2D texture, Vector2 position, Color color)
         {
         }

@@ -65,8 +65,8 @@ namespace Dorsalix
         {
             Vector2 ret = new Vector2();
 
-            float cs = (float)System.Math.Cos((double)angleRadians);
-            float sn = (float)System.Math.Sin((double)angleRadians);
+            float cs = (float)System.Math.Cos(angleRadians);
+            float sn = (float)System.Math.Sin(angleRadians);
 
             ret.X = (cs * vec.X) - (sn * vec.Y);
             ret.Y = (cs * vec.Y) + (sn * vec.X);
@@ -75,8 +75,8 @@ namespace Dorsalix
         }
         public static void rotateVector(ref Vector2 vecIn, float angleRadians, ref Vector2 vecOut)
         {
-            float cs = (float)System.Math.Cos((double)angleRadians);
-            float sn = (float)System.Math.Sin((double)angleRadians);
+            float cs = (float)System.Math.Cos(angleRadians);
+            float sn = (float)System.Math.Sin(angleRadians);
             
             vecOut.X = (cs * vecIn.X) - (sn * vecIn.Y);
             vecOut.Y = (cs * vecIn.Y) + (sn * vecIn.X);
@@ -87,8 +87,8 @@ namespace Dorsalix
             float tx = vecInOut.X;
             float ty = vecInOut.Y;
             
-            float cs = (float)System.Math.Cos((double)angleRadians);
-            float sn = (float)System.Math.Sin((double)angleRadians);
+            float cs = (float)System.Math.Cos(angleRadians);
+            float sn = (float)System.Math.Sin(angleRadians);
 
             vecInOut.X = (cs * tx) - (sn * ty);
             vecInOut.Y = (cs * ty) + (sn * tx);
@@ -100,16 +100,15 @@ namespace Dorsalix
 
             // ts.Minutes drops whole hours, so 65 minutes shows as "5:". For 1:05.25 the output is
             // "1:05.25"; the fraction starts at "." and the culture decides the separator.
-            string s = minutes.ToString("0") + ":" + ts.Seconds.ToString("00") + (((float)ts.Milliseconds / 1000.0f)).ToString(".00");
-            return s;
+            return minutes.ToString("0") + ":" + ts.Seconds.ToString("00") + (ts.Milliseconds / 1000.0f).ToString(".00");
         }
 
         /// <summary>
-        /// Inclusive range test: true when p_2 ≤ p ≤ p_3.
+        /// Inclusive range test: true when min ≤ val ≤ max.
         /// </summary>
-        public static bool isInLimits(int p, int p_2, int p_3)
+        public static bool isInLimits(int val, int min, int max)
         {
-            if ((p >= p_2) && (p <= p_3))
+            if ((val >= min) && (val <= max))
             {
                 return true;
             }

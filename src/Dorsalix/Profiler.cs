@@ -35,7 +35,7 @@ namespace Dorsalix
             /// With no finished calls this divides by zero and gives NaN rather than throwing,
             /// since it is float division.
             /// </summary>
-            public float AverageMS { get { return (float)((float)mStopwatch.ElapsedMilliseconds / (float)mCallCount); } }
+            public float AverageMS { get { return (float)mStopwatch.ElapsedMilliseconds / (float)mCallCount; } }
 
             private Stopwatch mStopwatch = new Stopwatch();
             private long mCallCount = 0;

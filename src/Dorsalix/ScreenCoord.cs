@@ -58,8 +58,8 @@ namespace Dorsalix
         /// </summary>
         public static Vector2 toScreenSafe(ScreenCoord sc, float safePercent)
         {
-            float safeLeft = (1f - safePercent) * 0.5f;
-            Vector2 safeTopLeft = screenSize * safeLeft;
+            float safeMargin = (1f - safePercent) * 0.5f;
+            Vector2 safeTopLeft = screenSize * safeMargin;
             Vector2 safeBotRight = screenSize - safeTopLeft;
 
             Vector2 result = toScreen(sc);

@@ -21,8 +21,7 @@ namespace Dorsalix
             //get a sound and return handle.  will return null if sound doesn't exist!
             try
             {
-                Cue my_cue = soundbank.GetCue(name);
-                return my_cue;
+                return soundbank.GetCue(name);
             }
             catch (Exception)
             {

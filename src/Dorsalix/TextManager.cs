@@ -102,9 +102,9 @@ namespace Dorsalix
         /// Matching ignores case. "us_english" has no case of its own and comes back from the
         /// default branch.
         /// </summary>
-        public static Language stringToLanguage( string p ) 
+        public static Language stringToLanguage( string name ) 
         {
-            string low = p.ToLower(CultureInfo.InvariantCulture);
+            string low = name.ToLower(CultureInfo.InvariantCulture);
 
             switch (low)
             {

@@ -101,11 +101,11 @@ namespace Dorsalix.MenuSystem
             Vector2 s = p.ThumbSticks.Left;
             switch ( nav )
             {
-                case 0: return p.DPad.Up == ButtonState.Pressed || s.Y > 0.5f;
-                case 1: return p.DPad.Down == ButtonState.Pressed || s.Y < -0.5f;
-                case 2: return p.DPad.Left == ButtonState.Pressed || s.X < -0.5f;
-                case 3: return p.DPad.Right == ButtonState.Pressed || s.X > 0.5f;
-                case 4: return p.Buttons.A == ButtonState.Pressed;
+                case (int)Menu.Navigation.Up: return p.DPad.Up == ButtonState.Pressed || s.Y > 0.5f;
+                case (int)Menu.Navigation.Down: return p.DPad.Down == ButtonState.Pressed || s.Y < -0.5f;
+                case (int)Menu.Navigation.Left: return p.DPad.Left == ButtonState.Pressed || s.X < -0.5f;
+                case (int)Menu.Navigation.Right: return p.DPad.Right == ButtonState.Pressed || s.X > 0.5f;
+                case (int)Menu.Navigation.OK: return p.Buttons.A == ButtonState.Pressed;
                 default: return p.Buttons.B == ButtonState.Pressed;
             }
         }
@@ -116,14 +116,14 @@ namespace Dorsalix.MenuSystem
                 return;
 
             KeyboardState keys = Keyboard.GetState();
-            bool[] press = new bool[6];
-            for ( int n = 0; n < 6; n++ )
+            bool[] press = new bool[sKeys.Length];
+            for ( int n = 0; n < sKeys.Length; n++ )
                 press[n] = keys.IsKeyDown( sKeys[n] ) && mOldKeys.IsKeyUp( sKeys[n] );
 
             for ( int i = 0; i < 4; i++ )
             {
                 DorsalixPadState pad = InputManager.getPadState( InputManager._intToPlayerIndex( i ) );
-                for ( int n = 0; n < 6; n++ )
+                for ( int n = 0; n < sKeys.Length; n++ )
                     press[n] |= mPlayers[i] && held( pad, n ) && !held( mOldPads[i], n );
                 mOldPads[i] = pad;
             }
@@ -144,23 +144,23 @@ namespace Dorsalix.MenuSystem
 
             // Handlers may dispose this renderer or move its selection, so nothing more is done
             // after them when either happened.
-            if ( press[0] || press[1] )
+            if ( press[(int)Menu.Navigation.Up] || press[(int)Menu.Navigation.Down] )
             {
-                mIndex = ( mIndex + ( press[0] ? mLevel.ChildCount - 1 : 1 ) ) % mLevel.ChildCount;
-                if ( press[0] )
+                mIndex = ( mIndex + ( press[(int)Menu.Navigation.Up] ? mLevel.ChildCount - 1 : 1 ) ) % mLevel.ChildCount;
+                if ( press[(int)Menu.Navigation.Up] )
                     CurrentSelection.triggerUp();
                 else
                     CurrentSelection.triggerDown();
             }
-            else if ( press[2] )
+            else if ( press[(int)Menu.Navigation.Left] )
             {
                 sel.triggerLeft();
             }
-            else if ( press[3] )
+            else if ( press[(int)Menu.Navigation.Right] )
             {
                 sel.triggerRight();
             }
-            else if ( press[4] )
+            else if ( press[(int)Menu.Navigation.OK] )
             {
                 // OK opens a submenu, unless the entry handled the press itself.
                 if ( !sel.triggerOK() && !mDisposed && sel == CurrentSelection && sel.ChildCount > 0 )
@@ -169,7 +169,7 @@ namespace Dorsalix.MenuSystem
                     mIndex = 0;
                 }
             }
-            else if ( press[5] )
+            else if ( press[(int)Menu.Navigation.Cancel] )
             {
                 // Cancel goes back one level, never above MyMenu.
                 if ( !sel.triggerCancel() && !mDisposed && sel == CurrentSelection && mLevel != mRoot && mLevel.ParentMenu != null )

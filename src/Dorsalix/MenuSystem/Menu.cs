@@ -53,11 +53,11 @@ namespace Dorsalix.MenuSystem
             // it run twice.
             if ( mMenuEvents.ContainsKey( nav ) )
             {
-                mMenuEvents[nav] += new MenuEvent( e );
+                mMenuEvents[nav] += e;
             }
             else
             {
-                mMenuEvents[nav] = new MenuEvent( e );
+                mMenuEvents[nav] = e;
             }
         }
 

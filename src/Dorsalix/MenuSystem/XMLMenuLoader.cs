@@ -23,7 +23,7 @@ namespace Dorsalix.MenuSystem
             if( !menuNameDec.Contains( "_ERR" ) )
                 menuName = menuNameDec;
 
-            Menu mar = new Menu( menuName );
+            Menu rootMenu = new Menu( menuName );
 
             // Comment and text nodes among the children are skipped, as are elements other than
             // Menu.
@@ -31,12 +31,12 @@ namespace Dorsalix.MenuSystem
             while ( current != null )
             {
                 if( current.Name == "Menu" )
-                    parseMenu( (XmlElement)current, mar, me, navs );
+                    parseMenu( (XmlElement)current, rootMenu, me, navs );
 
                 current = current.NextSibling;
             }
 
-            return mar;
+            return rootMenu;
         }
 
         public static Menu loadFromXML( string filename )

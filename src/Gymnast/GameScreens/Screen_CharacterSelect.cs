@@ -160,8 +160,8 @@ namespace Gymnast.GameScreens
 
             // Clamps the backlog to 10 steps (about 0.083 s) so a stall does not cause a long
             // catch-up burst.
-            if (mUpdateElapsed > mUpdateStep * (float)mMaxUpdates)
-                mUpdateElapsed = mUpdateStep * (float)mMaxUpdates;
+            if (mUpdateElapsed > mUpdateStep * mMaxUpdates)
+                mUpdateElapsed = mUpdateStep * mMaxUpdates;
 
             while (mUpdateElapsed >= mUpdateStep)
             {
@@ -174,7 +174,7 @@ namespace Gymnast.GameScreens
             if (mMenuRenderer.CurrentSelection.Name != mCharacterName)
             {
                 if (mLoadDelay < 0.5f)
-                    mLoadDelay += (float)elapsedSec;
+                    mLoadDelay += elapsedSec;
                 else
                 {
                     mCharacterName = mMenuRenderer.CurrentSelection.Name;

@@ -31,7 +31,7 @@ namespace Gymnast.GameScreens
 
         // display strings:
         private static TextDisplay.DisplayString mDispQuestion = null,
-            mDistYes = null, mDistNo = null;
+            mDispYes = null, mDispNo = null;
 
         private static Screen_DialogBox mInstance = new Screen_DialogBox();
 
@@ -81,21 +81,21 @@ namespace Gymnast.GameScreens
                 Vector2.One * ScreenCoord.ResConvertFactor, Color.Black, TextManager.getString("FontBig"));
             // With JustOK the single button is centred at 0.5; otherwise the two buttons sit at
             // 0.33 and 0.66.
-            mDistYes = mTextDisplay.addStaticTextCentered((mType == DialogType.YesNo ? disp_yes : disp_ok), new ScreenCoord( (mType == DialogType.JustOK ? 0.5f : 0.33f), 0.55f).toScreen(),
+            mDispYes = mTextDisplay.addStaticTextCentered((mType == DialogType.YesNo ? disp_yes : disp_ok), new ScreenCoord( (mType == DialogType.JustOK ? 0.5f : 0.33f), 0.55f).toScreen(),
                 Vector2.One * ScreenCoord.ResConvertFactor, Color.Black, TextManager.getString("FontBig"));
-            mDistYes.color = (mResult == DialogResult.Yes ? Color.Red : Color.Black);
-            mDistYes.scale = (mResult == DialogResult.Yes ? Vector2.One * 1.3f : Vector2.One);
-            mDistNo = mTextDisplay.addStaticTextCentered((mType == DialogType.YesNo ? disp_no : disp_cancel), new ScreenCoord(0.66f, 0.55f).toScreen(),
+            mDispYes.color = (mResult == DialogResult.Yes ? Color.Red : Color.Black);
+            mDispYes.scale = (mResult == DialogResult.Yes ? Vector2.One * 1.3f : Vector2.One);
+            mDispNo = mTextDisplay.addStaticTextCentered((mType == DialogType.YesNo ? disp_no : disp_cancel), new ScreenCoord(0.66f, 0.55f).toScreen(),
                 Vector2.One * ScreenCoord.ResConvertFactor, Color.Red, TextManager.getString("FontBig"));
-            mDistNo.color = (mResult == DialogResult.No ? Color.Red : Color.Black);
-            mDistNo.scale = (mResult == DialogResult.No ? Vector2.One * 1.3f : Vector2.One);
+            mDispNo.color = (mResult == DialogResult.No ? Color.Red : Color.Black);
+            mDispNo.scale = (mResult == DialogResult.No ? Vector2.One * 1.3f : Vector2.One);
 
 
             // JustOK still creates the second string but blanks it, so exit and update can treat
             // both strings alike.
             if (mType == DialogType.JustOK)
             {
-                mDistNo.text = "";
+                mDispNo.text = "";
                 mResult = DialogResult.Yes;
             }
 
@@ -132,13 +132,13 @@ namespace Gymnast.GameScreens
         public override void exit()
         {
             mTextDisplay.remove(mDispQuestion);
-            mTextDisplay.remove(mDistYes);
+            mTextDisplay.remove(mDispYes);
             mDispQuestion = null;
-            mDistYes = null;
-            if (mDistNo != null)
+            mDispYes = null;
+            if (mDispNo != null)
             {
-                mTextDisplay.remove(mDistNo);
-                mDistNo = null;
+                mTextDisplay.remove(mDispNo);
+                mDispNo = null;
             }
         }
 
@@ -166,10 +166,10 @@ namespace Gymnast.GameScreens
                     // Left selects the first button (Yes or OK); the highlight is the red colour
                     // and 1.3 scale.
                     Result = DialogResult.Yes;
-                    mDistYes.color = (mResult == DialogResult.Yes ? Color.Red : Color.Black);
-                    mDistNo.color = (mResult == DialogResult.No ? Color.Red : Color.Black);
-                    mDistYes.scale = (mResult == DialogResult.Yes ? Vector2.One * 1.3f : Vector2.One);
-                    mDistNo.scale = (mResult == DialogResult.No ? Vector2.One * 1.3f : Vector2.One);
+                    mDispYes.color = (mResult == DialogResult.Yes ? Color.Red : Color.Black);
+                    mDispNo.color = (mResult == DialogResult.No ? Color.Red : Color.Black);
+                    mDispYes.scale = (mResult == DialogResult.Yes ? Vector2.One * 1.3f : Vector2.One);
+                    mDispNo.scale = (mResult == DialogResult.No ? Vector2.One * 1.3f : Vector2.One);
                     SoundManager.Play("SWITCH");
                 }
                 if (mType != DialogType.JustOK && ((ps.ThumbSticks.Left.X > 0.8f && mOldPad.ThumbSticks.Left.X <= 0.8f)
@@ -177,10 +177,10 @@ namespace Gymnast.GameScreens
                     || (kbs.IsKeyDown(Keys.Right) && mOldKey.IsKeyUp(Keys.Right))))
                 {
                     Result = DialogResult.No;
-                    mDistYes.color = (mResult == DialogResult.Yes ? Color.Red : Color.Black);
-                    mDistNo.color = (mResult == DialogResult.No ? Color.Red : Color.Black);
-                    mDistYes.scale = (mResult == DialogResult.Yes ? Vector2.One * 1.3f : Vector2.One);
-                    mDistNo.scale = (mResult == DialogResult.No ? Vector2.One * 1.3f : Vector2.One);
+                    mDispYes.color = (mResult == DialogResult.Yes ? Color.Red : Color.Black);
+                    mDispNo.color = (mResult == DialogResult.No ? Color.Red : Color.Black);
+                    mDispYes.scale = (mResult == DialogResult.Yes ? Vector2.One * 1.3f : Vector2.One);
+                    mDispNo.scale = (mResult == DialogResult.No ? Vector2.One * 1.3f : Vector2.One);
                     SoundManager.Play("SWITCH");
                 }
 
@@ -233,12 +233,12 @@ namespace Gymnast.GameScreens
             Vector2 size = buttons.MeasureString(butt) * 0.42f * ScreenCoord.ResConvertFactor;
             if (mResult == DialogResult.Yes)
             {
-                mSpriteBatch.DrawString(buttons, butt, mDistYes.pos +
+                mSpriteBatch.DrawString(buttons, butt, mDispYes.pos +
                     new ScreenCoord(0, -0.01f, -size.X / 2, 0).toScreen(), Color.White, 0, Vector2.Zero, ScreenCoord.ResConvertFactor * 0.42f, SpriteEffects.None, 0);
             }
             else
             {
-                mSpriteBatch.DrawString(buttons, butt, mDistNo.pos +
+                mSpriteBatch.DrawString(buttons, butt, mDispNo.pos +
                     new ScreenCoord(0, -0.01f, -size.X / 2, 0).toScreen(), Color.White, 0, Vector2.Zero, ScreenCoord.ResConvertFactor * 0.42f, SpriteEffects.None, 0);
             }
             mSpriteBatch.End();

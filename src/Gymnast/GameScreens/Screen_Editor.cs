@@ -43,7 +43,7 @@ namespace Gymnast.GameScreens
             /// Used only for walls: the index of the hit zone that was grabbed, passed back to
             /// Wall.setPosition while moving. A newly added wall starts with 1.
             /// </summary>
-            public int option;
+            public int zoneIndex;
         }
 
         Screen_Base mBase;
@@ -154,7 +154,7 @@ namespace Gymnast.GameScreens
                     }
                     else if (mSelectedObject.objType == EditableObject.ObjectType.Wall)
                     {
-                        ((Wall)mSelectedObject.obj).setPosition(cursorToWorld(mSnapToGrid), mSelectedObject.option);
+                        ((Wall)mSelectedObject.obj).setPosition(cursorToWorld(mSnapToGrid), mSelectedObject.zoneIndex);
                     }
                     else
                     {
@@ -166,11 +166,11 @@ namespace Gymnast.GameScreens
                     // The stick angle is rotated a quarter turn and normalised, then floored to
                     // 22.5° steps (pi/8). Example: pointing straight up gives atan2(1,0) = pi/2,
                     // plus pi/2 = pi, which is step 8, so the angle is pi.
-                    float a = (float)Math.Atan2(pad.ThumbSticks.Left.Y, pad.ThumbSticks.Left.X);
-                    a += MathHelper.PiOver2;
-                    a = MathHelpers.normalizeAngle(a);
-                    int i = (int)(a / (MathHelper.PiOver4 / 2f));
-                    a = i * (MathHelper.PiOver4 / 2f);
+                    float angle = (float)Math.Atan2(pad.ThumbSticks.Left.Y, pad.ThumbSticks.Left.X);
+                    angle += MathHelper.PiOver2;
+                    angle = MathHelpers.normalizeAngle(angle);
+                    int i = (int)(angle / (MathHelper.PiOver4 / 2f));
+                    angle = i * (MathHelper.PiOver4 / 2f);
                     // Gymnasts and high bars never rotate. The stick must also be pushed past
                     // 0.85, so a stick springing back toward the centre does not snap the angle to
                     // a stray step.
@@ -178,7 +178,7 @@ namespace Gymnast.GameScreens
                         && (mSelectedObject.objType != EditableObject.ObjectType.HighBar)
                         && (pad.ThumbSticks.Left.Length() > 0.85f))
                     {
-                        ((PhysicsProp)mSelectedObject.obj).setAngle(a);
+                        ((PhysicsProp)mSelectedObject.obj).setAngle(angle);
                     }
                 }
 
@@ -217,25 +217,25 @@ namespace Gymnast.GameScreens
                 // active. mMenuRenderer is null only when no menu is shown.
                 if ((camDelta.Length() < 0.001f) && !mMoving && !mRotating && (mMenuRenderer == null))
                 {
-                    Vector2 camOffset = mCursor.Position / ScreenCoord.ScreenResolution;
+                    Vector2 cursorFraction = mCursor.Position / ScreenCoord.ScreenResolution;
                     // Within 10% of an edge, the pan speed grows in a straight line up to 0.05 at
-                    // the very edge. Example: camOffset.X = 0.05 gives -(1 - 0.5) * 0.05 = -0.025.
+                    // the very edge. Example: cursorFraction.X = 0.05 gives -(1 - 0.5) * 0.05 = -0.025.
                     // Y is flipped because screen Y runs down and world Y runs up.
-                    if (camOffset.X < 0.1f)
+                    if (cursorFraction.X < 0.1f)
                     {
-                        camDelta.X = -(1f - (camOffset.X * 10f)) * 0.05f;
+                        camDelta.X = -(1f - (cursorFraction.X * 10f)) * 0.05f;
                     }
-                    if (camOffset.X > 0.9f)
+                    if (cursorFraction.X > 0.9f)
                     {
-                        camDelta.X = (1f - ((1f - camOffset.X) * 10f)) * 0.05f;
+                        camDelta.X = (1f - ((1f - cursorFraction.X) * 10f)) * 0.05f;
                     }
-                    if (camOffset.Y < 0.1f)
+                    if (cursorFraction.Y < 0.1f)
                     {
-                        camDelta.Y = (1f - (camOffset.Y * 10f)) * 0.05f;
+                        camDelta.Y = (1f - (cursorFraction.Y * 10f)) * 0.05f;
                     }
-                    if (camOffset.Y > 0.9f)
+                    if (cursorFraction.Y > 0.9f)
                     {
-                        camDelta.Y = -(1f - ((1f - camOffset.Y) * 10f)) * 0.05f;
+                        camDelta.Y = -(1f - ((1f - cursorFraction.Y) * 10f)) * 0.05f;
                     }
                 }
                 if (camDelta.Length() > 0.001f)
@@ -287,7 +287,7 @@ namespace Gymnast.GameScreens
 
         public override void draw(GraphicsDevice device)
         {
-            Matrix pMatrix = mBase.View * mBase.Projection;
+            Matrix viewProj = mBase.View * mBase.Projection;
 
             if (mHilightOn)
             {
@@ -296,7 +296,7 @@ namespace Gymnast.GameScreens
                 PrimitiveViewer.drawRectOutline(mBase.DebugEffect, mBase.Device, mHilightAABB.GetCenter(), 0f, new Vector2(mHilightAABB.Width, mHilightAABB.Height), Color.Red);
             }
 
-            mCursor.draw(ref pMatrix, mBase.Device);
+            mCursor.draw(ref viewProj, mBase.Device);
         }
 
         public override void loadResources(GraphicsDevice d, ContentManager c)
@@ -430,12 +430,12 @@ namespace Gymnast.GameScreens
 
                     DirectoryInfo dir = new DirectoryInfo(FileFinder.getFullPathTo("Content/Levels"));
                     FileInfo[] files = dir.GetFiles("*.lvl");
-                    int itemCount = 200;
+                    int nextID = 200;
                     foreach (var item in files)
                     {
                         Menu_DropList.DropItem di = new Menu_DropList.DropItem();
                         di.name = item.Name;
-                        di.id = itemCount++;
+                        di.id = nextID++;
                         dl.addDropItem(di, menuClick, Menu.Navigation.OK);
                         dl.getChildAt(dl.ChildCount - 1).Tooltip = "Modified on " + item.LastWriteTime.ToShortDateString();
                         dl.getChildAt(dl.ChildCount - 1).addEvent(menuMove, Menu.Navigation.Up);
@@ -444,12 +444,12 @@ namespace Gymnast.GameScreens
 
                     dir = new DirectoryInfo(FileFinder.getFullPathTo("Content/Levels/Multiplayer"));
                     files = dir.GetFiles("*.lvl");
-                    itemCount = 400;
+                    nextID = 400;
                     foreach (var item in files)
                     {
                         Menu_DropList.DropItem di = new Menu_DropList.DropItem();
                         di.name = item.Name;
-                        di.id = itemCount++;
+                        di.id = nextID++;
                         dl.addDropItem(di, menuClick, Menu.Navigation.OK);
                         dl.getChildAt(dl.ChildCount - 1).Tooltip = "Modified on " + item.LastWriteTime.ToShortDateString();
                         dl.getChildAt(dl.ChildCount - 1).addEvent(menuMove, Menu.Navigation.Up);
@@ -465,12 +465,12 @@ namespace Gymnast.GameScreens
 
                     dir = new DirectoryInfo(StorageManager.Path + "/Levels");
                     files = dir.GetFiles("*.lvl");
-                    itemCount = 600;
+                    nextID = 600;
                     foreach (var item in files)
                     {
                         Menu_DropList.DropItem di = new Menu_DropList.DropItem();
                         di.name = item.Name;
-                        di.id = itemCount++;
+                        di.id = nextID++;
                         dl.addDropItem(di, menuClick, Menu.Navigation.OK);
                         dl.getChildAt(dl.ChildCount - 1).Tooltip = "Modified on " + item.LastWriteTime.ToShortDateString();
                     }
@@ -482,12 +482,12 @@ namespace Gymnast.GameScreens
 
                     dir = new DirectoryInfo(StorageManager.Path + "/Levels/Multiplayer");
                     files = dir.GetFiles("*.lvl");
-                    itemCount = 800;
+                    nextID = 800;
                     foreach (var item in files)
                     {
                         Menu_DropList.DropItem di = new Menu_DropList.DropItem();
                         di.name = item.Name;
-                        di.id = itemCount++;
+                        di.id = nextID++;
                         dl.addDropItem(di, menuClick, Menu.Navigation.OK);
                         dl.getChildAt(dl.ChildCount - 1).Tooltip = "Modified on " + item.LastWriteTime.ToShortDateString();
                     }
@@ -824,7 +824,7 @@ namespace Gymnast.GameScreens
                     mSelectedObject = new EditableObject();
                     mSelectedObject.objType = EditableObject.ObjectType.Wall;
                     mSelectedObject.obj = m1;
-                    mSelectedObject.option = 1;
+                    mSelectedObject.zoneIndex = 1;
                     mMoving = true;
                 }
                 break;
@@ -993,16 +993,13 @@ namespace Gymnast.GameScreens
             switch (m.MenuID)
             {
             case 80:
-                SliderBar bar1 = (SliderBar)mSelectedObject.obj;
-                bar1.Period = ((Menu_Value)m).Value;
+                ((SliderBar)mSelectedObject.obj).Period = ((Menu_Value)m).Value;
                 break;
             case 81:
-                SliderBar bar2 = (SliderBar)mSelectedObject.obj;
-                bar2.Start = ((Menu_Value)m).Value;
+                ((SliderBar)mSelectedObject.obj).Start = ((Menu_Value)m).Value;
                 break;
             case 90:
-                BambooBar bar3 = (BambooBar)mSelectedObject.obj;
-                bar3.Stiffness = ((Menu_Value)m).Value;
+                ((BambooBar)mSelectedObject.obj).Stiffness = ((Menu_Value)m).Value;
                 break;
             }
         }
@@ -1019,9 +1016,8 @@ namespace Gymnast.GameScreens
                 Vector2 sign = new Vector2(Math.Sign(pos.X), Math.Sign(pos.Y));
                 Vector2 abs = new Vector2(Math.Abs(pos.X * 4f), Math.Abs(pos.Y * 4f));
                 Vector2 floor = new Vector2((float)Math.Floor(abs.X), (float)Math.Floor(abs.Y));
-                Vector2 newPos = new Vector2((abs.X - floor.X >= 0.5f) ? floor.X + 1f : floor.X,
+                return new Vector2((abs.X - floor.X >= 0.5f) ? floor.X + 1f : floor.X,
                                     (abs.Y - floor.Y >= 0.5f) ? floor.Y + 1f : floor.Y) * sign / 4f;
-                return newPos;
             }
             else
             {
@@ -1036,7 +1032,7 @@ namespace Gymnast.GameScreens
         /// </summary>
         private Vector2 cursorToWorld(bool snapToGrid)
         {
-            Vector2 newPos = ((new Vector2(mCursor.Position.X, mCursor.Position.Y) - mBase.ScreenSize / 2f) * (mBase.ViewSize / mBase.ScreenSize));     // screen space offset in world units
+            Vector2 newPos = ((mCursor.Position - mBase.ScreenSize / 2f) * (mBase.ViewSize / mBase.ScreenSize));     // screen space offset in world units
             newPos.Y = -newPos.Y;
             newPos = newPos + mBase.CamPos;
             if (snapToGrid)
@@ -1044,9 +1040,8 @@ namespace Gymnast.GameScreens
                 Vector2 sign = new Vector2(Math.Sign(newPos.X), Math.Sign(newPos.Y));
                 Vector2 abs = new Vector2(Math.Abs(newPos.X * 4f), Math.Abs(newPos.Y * 4f));
                 Vector2 floor = new Vector2((float)Math.Floor(abs.X), (float)Math.Floor(abs.Y));
-                Vector2 finalPos = new Vector2((abs.X - floor.X >= 0.5f) ? floor.X + 1f : floor.X,
+                return new Vector2((abs.X - floor.X >= 0.5f) ? floor.X + 1f : floor.X,
                                     (abs.Y - floor.Y >= 0.5f) ? floor.Y + 1f : floor.Y) * sign / 4f;
-                return finalPos;
             }
             else
             {
@@ -1088,7 +1083,7 @@ namespace Gymnast.GameScreens
         }
 
         /// <summary>
-        /// The first zone hit picks the object. For walls, the zone's index is kept as option so
+        /// The first zone hit picks the object. For walls, the zone's index is kept as zoneIndex so
         /// moving drags that part.
         /// </summary>
         private EditableObject objectUnderCursor()
@@ -1164,7 +1159,7 @@ namespace Gymnast.GameScreens
                             outObject = new EditableObject();
                             outObject.objType = EditableObject.ObjectType.Wall;
                             outObject.obj = prop;
-                            outObject.option = index;
+                            outObject.zoneIndex = index;
                         }
                         else if (prop.getName() == "BambooBar")
                         {

@@ -368,24 +368,24 @@ namespace Gymnast.GameScreens
                             break;
 
                         case "Gymnastics":
-                            Screen_CharacterSelect sel1 = new Screen_CharacterSelect();
-                            sel1.Base = mHighBar.Base;
+                            Screen_CharacterSelect characterSelect = new Screen_CharacterSelect();
+                            characterSelect.Base = mHighBar.Base;
                             ScreenManager.popScreen();
-                            ScreenManager.swapScreen(sel1, mHighBar.Base.Device, mHighBar.Base.Content);
+                            ScreenManager.swapScreen(characterSelect, mHighBar.Base.Device, mHighBar.Base.Content);
                             break;
 
                         case "Circus":
-                            Screen_LevelSelect sel2 = new Screen_LevelSelect();
-                            sel2.Base = mHighBar.Base;
+                            Screen_LevelSelect levelSelect = new Screen_LevelSelect();
+                            levelSelect.Base = mHighBar.Base;
                             ScreenManager.popScreen();
-                            ScreenManager.swapScreen(sel2, mHighBar.Base.Device, mHighBar.Base.Content);
+                            ScreenManager.swapScreen(levelSelect, mHighBar.Base.Device, mHighBar.Base.Content);
                             break;
 
                         default:
-                            Screen_Title sel3 = new Screen_Title();
-                            sel3.Base = mHighBar.Base;
+                            Screen_Title title = new Screen_Title();
+                            title.Base = mHighBar.Base;
                             ScreenManager.popScreen();
-                            ScreenManager.swapScreen(sel3, mHighBar.Base.Device, mHighBar.Base.Content);
+                            ScreenManager.swapScreen(title, mHighBar.Base.Device, mHighBar.Base.Content);
                             break;
                     }
                     break;

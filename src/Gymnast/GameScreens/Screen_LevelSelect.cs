@@ -193,7 +193,7 @@ namespace Gymnast.GameScreens
             // update loads its preview with no delay.
             showMenu(mCurrentLevel);
 
-            mBase.CamGoalPos = new Vector2(0f);
+            mBase.CamGoalPos = Vector2.Zero;
             mBase.ViewGoalWidth = 8f;
             mOldPad = InputManager.getPadState(PlayerIndex.One);
         }
@@ -408,40 +408,40 @@ namespace Gymnast.GameScreens
             SpriteFont letterFont = SpriteFontManager.getFont(TextManager.getString("Font"));
 
             mSpriteBatch.DrawString(letterFont, TextManager.getString((mLevelRecord != null) ? "Menus-LevelSelectComplete" : "Menus-LevelSelectIncomplete"),
-                (new ScreenCoord(0.65f, 0.15f)).toScreen(), (mLevelRecord != null) ? Color.Goldenrod : Color.Black, 0f, new Vector2(0f),
+                (new ScreenCoord(0.65f, 0.15f)).toScreen(), (mLevelRecord != null) ? Color.Goldenrod : Color.Black, 0f, Vector2.Zero,
                 ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
 
             if(mLevelRecord != null)
             {
-                mSpriteBatch.Draw(mThumbsUp, (new ScreenCoord(0.78f, 0.13f)).toScreen(), null, Color.White, 0f, new Vector2(0f), 0.8f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);    
+                mSpriteBatch.Draw(mThumbsUp, (new ScreenCoord(0.78f, 0.13f)).toScreen(), null, Color.White, 0f, Vector2.Zero, 0.8f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);    
             }
 
             // The goal values come from the level loaded in mBase, so they are drawn only while
             // this screen is on top and that level is current.
             if (mOnTop)
             {
-                mSpriteBatch.DrawString(letterFont, TextManager.getString("Menus-LevelSelectGoalTime"), (new ScreenCoord(0.65f, 0.22f)).toScreen(), Color.Black, 0f, new Vector2(0f), 0.8f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
-                mSpriteBatch.DrawString(letterFont, MathHelpers.timeSpanToString(mBase.GoalTime), (new ScreenCoord(0.7f, 0.25f)).toScreen(), Color.Red, 0f, new Vector2(0f), 1f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                mSpriteBatch.DrawString(letterFont, TextManager.getString("Menus-LevelSelectGoalTime"), (new ScreenCoord(0.65f, 0.22f)).toScreen(), Color.Black, 0f, Vector2.Zero, 0.8f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                mSpriteBatch.DrawString(letterFont, MathHelpers.timeSpanToString(mBase.GoalTime), (new ScreenCoord(0.7f, 0.25f)).toScreen(), Color.Red, 0f, Vector2.Zero, 1f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
                 // A lower finish time counts as meeting the time goal, and a higher score meets
                 // the score goal.
                 if (mLevelRecord != null && mLevelRecord.mFinishTime <= mBase.GoalTime)
                 {
-                    mSpriteBatch.Draw(mThumbsUp, (new ScreenCoord(0.78f, 0.25f)).toScreen(), null, Color.White, 0f, new Vector2(0f), 0.5f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);    
+                    mSpriteBatch.Draw(mThumbsUp, (new ScreenCoord(0.78f, 0.25f)).toScreen(), null, Color.White, 0f, Vector2.Zero, 0.5f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);    
                 }
 
-                mSpriteBatch.DrawString(letterFont, TextManager.getString("Menus-LevelSelectGoalScore"), (new ScreenCoord(0.65f, 0.3f)).toScreen(), Color.Black, 0f, new Vector2(0f), 0.8f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
-                mSpriteBatch.DrawString(letterFont, mBase.GoalScore.ToString(), (new ScreenCoord(0.71f, 0.33f)).toScreen(), Color.Red, 0f, new Vector2(0f), 1f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                mSpriteBatch.DrawString(letterFont, TextManager.getString("Menus-LevelSelectGoalScore"), (new ScreenCoord(0.65f, 0.3f)).toScreen(), Color.Black, 0f, Vector2.Zero, 0.8f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                mSpriteBatch.DrawString(letterFont, mBase.GoalScore.ToString(), (new ScreenCoord(0.71f, 0.33f)).toScreen(), Color.Red, 0f, Vector2.Zero, 1f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
                 if (mLevelRecord != null && mLevelRecord.mBestScore >= mBase.GoalScore)
                 {
-                    mSpriteBatch.Draw(mThumbsUp, (new ScreenCoord(0.78f, 0.33f)).toScreen(), null, Color.White, 0f, new Vector2(0f), 0.5f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                    mSpriteBatch.Draw(mThumbsUp, (new ScreenCoord(0.78f, 0.33f)).toScreen(), null, Color.White, 0f, Vector2.Zero, 0.5f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
                 }
 
-                mSpriteBatch.DrawString(letterFont, TextManager.getString("Menus-LevelSelectGoalReleases"), (new ScreenCoord(0.65f, 0.38f)).toScreen(), Color.Black, 0f, new Vector2(0f), 0.8f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
-                mSpriteBatch.DrawString(letterFont, mBase.GoalReleases.ToString(), (new ScreenCoord(0.74f, 0.41f)).toScreen(), Color.Red, 0f, new Vector2(0f), 1f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                mSpriteBatch.DrawString(letterFont, TextManager.getString("Menus-LevelSelectGoalReleases"), (new ScreenCoord(0.65f, 0.38f)).toScreen(), Color.Black, 0f, Vector2.Zero, 0.8f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                mSpriteBatch.DrawString(letterFont, mBase.GoalReleases.ToString(), (new ScreenCoord(0.74f, 0.41f)).toScreen(), Color.Red, 0f, Vector2.Zero, 1f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
                 // Fewer releases count as better, so this uses <= like the time check.
                 if (mLevelRecord != null && mLevelRecord.mMinReleases <= mBase.GoalReleases)
                 {
-                    mSpriteBatch.Draw(mThumbsUp, (new ScreenCoord(0.78f, 0.41f)).toScreen(), null, Color.White, 0f, new Vector2(0f), 0.5f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                    mSpriteBatch.Draw(mThumbsUp, (new ScreenCoord(0.78f, 0.41f)).toScreen(), null, Color.White, 0f, Vector2.Zero, 0.5f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
                 }
             }
 
@@ -451,8 +451,8 @@ namespace Gymnast.GameScreens
                 SpriteFont buttonFont = SpriteFontManager.getFont("buttons");
                 // Draws the shoulder-button glyph from the "buttons" font. The * character picks
                 // that glyph.
-                mSpriteBatch.DrawString(buttonFont, "*", (new ScreenCoord(0.75f, 0.8f, 0f, -5f)).toScreen(), Color.White, 0f, new Vector2(0f), 0.25f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
-                mSpriteBatch.DrawString(letterFont, TextManager.getString("Menus-LevelSelectDeleteLevel"), (new ScreenCoord(0.8f, 0.8f)).toScreen(), Color.Black, 0f, new Vector2(0f), 1f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                mSpriteBatch.DrawString(buttonFont, "*", (new ScreenCoord(0.75f, 0.8f, 0f, -5f)).toScreen(), Color.White, 0f, Vector2.Zero, 0.25f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
+                mSpriteBatch.DrawString(letterFont, TextManager.getString("Menus-LevelSelectDeleteLevel"), (new ScreenCoord(0.8f, 0.8f)).toScreen(), Color.Black, 0f, Vector2.Zero, 1f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 0f);
             }
 
             mSpriteBatch.End();

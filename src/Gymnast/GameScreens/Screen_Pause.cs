@@ -148,10 +148,10 @@ namespace Gymnast.GameScreens
             if (allowInput)
             {
                 //Override the menus.
-                DorsalixPadState ws = InputManager.getPadState(PlayerIndex.One);
+                DorsalixPadState pad = InputManager.getPadState(PlayerIndex.One);
                 // The Start press is acted on once per press and unpauses the same way as
                 // Continue.
-                if ((ws.Buttons.Start == ButtonState.Pressed) && mOldPad.Buttons.Start == ButtonState.Released)
+                if ((pad.Buttons.Start == ButtonState.Pressed) && mOldPad.Buttons.Start == ButtonState.Released)
                 {
                     //Unpause.
                     ScreenManager.popScreen();
@@ -159,7 +159,7 @@ namespace Gymnast.GameScreens
                 }
 
                 //Resave.
-                mOldPad = ws;
+                mOldPad = pad;
 
                 //Don't go below us.
                 return true;

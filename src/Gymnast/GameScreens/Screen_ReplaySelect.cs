@@ -221,8 +221,8 @@ namespace Gymnast.GameScreens
             {
                 SpriteFont f = SpriteFontManager.getFont(TextManager.getString("Font"));
                 // Delete button
-                SpriteFont f2 = SpriteFontManager.getFont("buttons");
-                mSpriteBatch.DrawString(f2, "*", ScreenCoord.toScreen(new ScreenCoord(.75f, .8f)),
+                SpriteFont buttonFont = SpriteFontManager.getFont("buttons");
+                mSpriteBatch.DrawString(buttonFont, "*", ScreenCoord.toScreen(new ScreenCoord(.75f, .8f)),
                     Color.White, 0f, Vector2.Zero, 0.25f * ScreenCoord.ResConvertFactor,
                     SpriteEffects.None, 0f);
                 mSpriteBatch.DrawString(f, TextManager.getString("ReplaySelectDeleteReplay"),

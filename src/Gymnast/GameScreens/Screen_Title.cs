@@ -35,9 +35,9 @@ namespace Gymnast.GameScreens
             mBase.playMusic();
 
             //load the menus.
-            Menu.Navigation[] okval = { Menu.Navigation.OK, Menu.Navigation.Left, Menu.Navigation.Right, Menu.Navigation.Up, Menu.Navigation.Down };
+            Menu.Navigation[] navs = { Menu.Navigation.OK, Menu.Navigation.Left, Menu.Navigation.Right, Menu.Navigation.Up, Menu.Navigation.Down };
             // Each accepted navigation (OK, left, right, up, down) is routed to menuClick.
-            mMenu = XMLMenuLoader.loadFromXML(FileFinder.getFullPathTo("Content/Menus/MainMenu_win.menu"), menuClick, okval);
+            mMenu = XMLMenuLoader.loadFromXML(FileFinder.getFullPathTo("Content/Menus/MainMenu_win.menu"), menuClick, navs);
 
             // The gym best score is appended to the menu item with ID 2; update() does the same
             // after a late high-score load.

@@ -67,7 +67,7 @@ namespace Gymnast.GameScreens
             // Made static after setup so the wall never moves in the simulation.
             body.IsStatic = true;
 
-            body.Tag = new PhysicsTag(14, this);
+            body.Tag = new PhysicsTag((int)PhysicsObjectType.Wall, this);
         }
 
         /// <summary>

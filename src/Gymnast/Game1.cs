@@ -136,13 +136,13 @@ namespace Gymnast
             // Only the two-letter language code is checked. Every code not listed, English
             // included, falls back to US English. Each test assigns on its own, so at most one of
             // them can match.
-            string l = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
-            if (l == "ja") { lang = TextManager.Language.Japanese; }
-            if (l == "zh") { lang = TextManager.Language.Chinese_COMPLEX; }
-            if (l == "nl") { lang = TextManager.Language.Dutch; }
-            if (l == "no") { lang = TextManager.Language.Norwegian; }
-            if (l == "ro") { lang = TextManager.Language.Romanian; }
-            if (l == "es") { lang = TextManager.Language.Spanish; }
+            string languageCode = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+            if (languageCode == "ja") { lang = TextManager.Language.Japanese; }
+            if (languageCode == "zh") { lang = TextManager.Language.Chinese_COMPLEX; }
+            if (languageCode == "nl") { lang = TextManager.Language.Dutch; }
+            if (languageCode == "no") { lang = TextManager.Language.Norwegian; }
+            if (languageCode == "ro") { lang = TextManager.Language.Romanian; }
+            if (languageCode == "es") { lang = TextManager.Language.Spanish; }
 
             Logger.writeString("  language set to: "+TextManager.languageToString(lang));
             TextManager.setLanguage(lang);

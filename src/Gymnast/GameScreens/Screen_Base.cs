@@ -57,7 +57,7 @@ namespace Gymnast.GameScreens
 
         private Texture2D mGoalTex;
 
-        private float mGoalSin;
+        private float mGoalPhase;
 
         private Vector2 mScreenSize;
 
@@ -79,7 +79,7 @@ namespace Gymnast.GameScreens
 
         private float mComboCounterDur = 3f;
 
-        private int mFlyTimeMultplier = 20;
+        private int mFlyTimeMultiplier = 20;
 
         private int mRotationMultiplier = 5;
 
@@ -103,7 +103,7 @@ namespace Gymnast.GameScreens
 
         private TextDisplay.DisplayString mTrickWIPDisp;
 
-        private TextDisplay.DisplayString mTrickScorePrev;
+        private TextDisplay.DisplayString mTrickScorePreview;
 
         private ScoreTracker mScoreTracker;
 
@@ -328,8 +328,7 @@ namespace Gymnast.GameScreens
         public void saveLevel(string filename)
         {
             XmlDocument doc = new XmlDocument();
-            XmlElement temp = this.saveLevel(doc);
-            doc.AppendChild(temp);
+            doc.AppendChild(this.saveLevel(doc));
 
             doc.Save(filename);
         }
@@ -514,7 +513,7 @@ namespace Gymnast.GameScreens
 
             this.mDevice = d;
             this.mContent = c;
-            this.mGrid = new Grid(new Vector2(75f, 75f), new Vector2((float)2, (float)2), this.mContent);
+            this.mGrid = new Grid(new Vector2(75f, 75f), new Vector2(2f, 2f), this.mContent);
             this.mFlatEffect = c.Load<Effect>("Effects/TexturedNoLighting");
             this.mGoalTex = c.Load<Texture2D>("Textures/goal");
             this.mSpriteBatch = new SpriteBatch(d);
@@ -580,7 +579,7 @@ namespace Gymnast.GameScreens
 
             // This phase drives the pulsing of the goal icon in draw. It advances at 4 radians per
             // second and is wrapped so the float never grows without bound.
-            mGoalSin = MathHelpers.normalizeAngle(mGoalSin + (elapsedSec * 4f));
+            mGoalPhase = MathHelpers.normalizeAngle(mGoalPhase + (elapsedSec * 4f));
             return false;
         }
 
@@ -620,7 +619,7 @@ namespace Gymnast.GameScreens
             {
                 Vector3 goalP3 = new Vector3(mGoalGeom.Position, 0f);
                 // The goal icon pulses between 0.465 and 0.535 in size, around 0.5.
-                Vector2 goalS2 = Vector2.One * (0.5f + ((float)Math.Sin(mGoalSin) * 0.035f));
+                Vector2 goalS2 = Vector2.One * (0.5f + ((float)Math.Sin(mGoalPhase) * 0.035f));
                 mDevice.RenderState.AlphaBlendEnable = true;
                 SimpleQuad.draw(mDevice, ref viewPro, mGoalTex, ref goalP3, ref goalS2);
                 mDevice.RenderState.AlphaBlendEnable = false;
@@ -846,8 +845,8 @@ namespace Gymnast.GameScreens
                         TextManager.getString("FontBig"));
                 addText.scaleVel = new Vector2(0.5f, 0.5f);
                 addText.vel = ScreenCoord.toScreen(new ScreenCoord(0, 0.03f));
-                addText.angle = -22.5f * 0.01745329252f;
-                addText.omega = 22.5f * 0.01745329252f;
+                addText.angle = MathHelper.ToRadians(-22.5f);
+                addText.omega = MathHelper.ToRadians(22.5f);
                 mMultiplier += 0.5f;
             }
             mComboCounterLeft =
@@ -867,15 +866,15 @@ namespace Gymnast.GameScreens
                         TextManager.getString("FontBig"));
                 mTrickWIPDisp.scaleVel = new Vector2(0.05f, 0.05f);
 
-                mTrickScorePrev =
+                mTrickScorePreview =
                     mTextDisplay.addStaticTextCentered(
                         "",
                         ScreenCoord.toScreen(new ScreenCoord(0.5f, 0.28f)),
                         Vector2.One * 0.8f * ScreenCoord.ResConvertFactor,
                         new Color((byte)0x00, (byte)0x00, (byte)96, (byte)64),
                         TextManager.getString("FontBig"));
-                mTrickScorePrev.scaleVel = new Vector2(0.07f, 0.07f);
-                mTrickScorePrev.vel = ScreenCoord.toScreen(new ScreenCoord(0, 0.005f));
+                mTrickScorePreview.scaleVel = new Vector2(0.07f, 0.07f);
+                mTrickScorePreview.vel = ScreenCoord.toScreen(new ScreenCoord(0, 0.005f));
             }
         }
 
@@ -885,8 +884,8 @@ namespace Gymnast.GameScreens
             {
                 mTextDisplay.remove(mTrickWIPDisp);
                 mTrickWIPDisp = null;
-                mTextDisplay.remove(mTrickScorePrev);
-                mTrickScorePrev = null;
+                mTextDisplay.remove(mTrickScorePreview);
+                mTrickScorePreview = null;
             }
         }
 
@@ -901,13 +900,13 @@ namespace Gymnast.GameScreens
                 int trickScore = scoreTrick(gst, out flyScore, out rotScore);
                 mTrickWIPDisp.text = flyScore.ToString() + " + " + rotScore.ToString() + " x " + mMultiplier.ToString("#.0");
                 mTrickWIPDisp.origin = mTrickWIPDisp.font.MeasureString(mTrickWIPDisp.text) / 2;
-                mTrickScorePrev.text = trickScore.ToString();
-                mTrickScorePrev.origin = mTrickScorePrev.font.MeasureString(mTrickScorePrev.text) / 2;
+                mTrickScorePreview.text = trickScore.ToString();
+                mTrickScorePreview.origin = mTrickScorePreview.font.MeasureString(mTrickScorePreview.text) / 2;
             }
             else
             {
                 mTrickWIPDisp.text = "";
-                mTrickScorePrev.text = "";
+                mTrickScorePreview.text = "";
             }
         }
 
@@ -923,7 +922,7 @@ namespace Gymnast.GameScreens
             {
                 return 0;
             }
-            flyScore = (int)(gst.flyTime * mFlyTimeMultplier);
+            flyScore = (int)(gst.flyTime * mFlyTimeMultiplier);
             rotScore = (int)(Math.Abs(gst.rotationDelta) * mRotationMultiplier);
             return (int)((flyScore + rotScore) * mMultiplier);
         }
@@ -949,8 +948,8 @@ namespace Gymnast.GameScreens
                         TextManager.getString("FontBig"));
                 addText.scaleVel = new Vector2(0.5f, 0.5f);
                 addText.vel = ScreenCoord.toScreen(new ScreenCoord(0, 0.03f));
-                addText.angle = -22.5f * 0.01745329252f;
-                addText.omega = 22.5f * 0.01745329252f;
+                addText.angle = MathHelper.ToRadians(-22.5f);
+                addText.omega = MathHelper.ToRadians(22.5f);
                 mMultiplier += 0.5f;
             }
         }
@@ -968,7 +967,7 @@ namespace Gymnast.GameScreens
             // so both must use the same size.
             Geom groundGeom = GeomFactory.Instance.CreateRectangleGeom(mWorld, mGround, mGroundSize.X, mGroundSize.Y);
             groundGeom.FrictionCoefficient = 0.8f;
-            mGround.Tag = new PhysicsTag((byte)((byte)PhysicsTag.ObjectType.ground), mGround);
+            mGround.Tag = new PhysicsTag((int)PhysicsObjectType.Ground, mGround);
 
             mScoreTracker = new ScoreTracker(this);
             ReplayManager.addReplayObject(mScoreTracker);
@@ -1002,11 +1001,11 @@ namespace Gymnast.GameScreens
             PhysicsTag tag1 = (PhysicsTag)geom1.Body.Tag;
             PhysicsTag tag2 = (PhysicsTag)geom2.Body.Tag;
             Gymnast g = null;
-            if (tag1.ID == (byte)PhysicsTag.ObjectType.gymnast)
+            if (tag1.ID == (int)PhysicsObjectType.GymnastHand)
             {
                 g = (Gymnast)tag1.Obj;
             }
-            else if (tag2.ID == (byte)PhysicsTag.ObjectType.gymnast)
+            else if (tag2.ID == (int)PhysicsObjectType.GymnastHand)
             {
                 g = (Gymnast)tag2.Obj;
             }

@@ -218,7 +218,7 @@ namespace Gymnast.GameScreens
 
                             // Stick straight up gives atan2 = 90°, and subtracting 90° maps that
                             // to 0, the rest pose; the result is then clipped to -170°..45°.
-                            angle = (float)Math.Atan2((double)v.Y, (double)v.X);
+                            angle = (float)Math.Atan2(v.Y, v.X);
 
                             angle -= MathHelper.PiOver2;
                             angle = MathHelpers.clipToLimits(angle, MathHelper.ToRadians(-170.0f), MathHelper.ToRadians(45.0f));
@@ -237,7 +237,7 @@ namespace Gymnast.GameScreens
 
                             // The sign is flipped against the shoulder mapping, so stick down
                             // gives -(-90°) - 90° = 0 before clipping.
-                            hipAngle = -(float)Math.Atan2((double)v.Y, (double)v.X);
+                            hipAngle = -(float)Math.Atan2(v.Y, v.X);
 
                             hipAngle -= MathHelper.PiOver2;
 
@@ -297,7 +297,7 @@ namespace Gymnast.GameScreens
                         if (mBase.Gymnasts[i].Grabbed)
                         {
                             Vector2 diff = mBase.Gymnasts[i].TorsoBody.Position - mBase.Gymnasts[i].HandBody.Position;
-                            float ang = (float)Math.Atan2((double)diff.Y, (double)diff.X);
+                            float ang = (float)Math.Atan2(diff.Y, diff.X);
                             float dist = diff.Length();
 
                             // A whoosh plays when the torso-to-hand angle crosses -45° downward or
@@ -596,12 +596,12 @@ namespace Gymnast.GameScreens
             {
                 mTextDisplay.draw(mSpriteBatch);
 
-                SpriteFont courier = SpriteFontManager.getFont(TextManager.getString("FontBig"));
-                string courierMess = MathHelpers.timeSpanToString(playTime);
+                SpriteFont font = SpriteFontManager.getFont(TextManager.getString("FontBig"));
+                string text = MathHelpers.timeSpanToString(playTime);
 
-                mSpriteBatch.DrawString(courier, courierMess, ScreenCoord.toScreen(new ScreenCoord(0.75f, 0.15f)), Color.Red, 0.0f, Vector2.Zero, Vector2.One * 1.2f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 1.0f);
-                courierMess = releaseCount.ToString("00");
-                mSpriteBatch.DrawString(courier, courierMess, ScreenCoord.toScreen(new ScreenCoord(0.85f, 0.20f)), Color.DarkBlue, 0.0f, new Vector2(courier.MeasureString(courierMess).X, 0.0f), Vector2.One * 1.2f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 1.0f);
+                mSpriteBatch.DrawString(font, text, ScreenCoord.toScreen(new ScreenCoord(0.75f, 0.15f)), Color.Red, 0.0f, Vector2.Zero, Vector2.One * 1.2f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 1.0f);
+                text = releaseCount.ToString("00");
+                mSpriteBatch.DrawString(font, text, ScreenCoord.toScreen(new ScreenCoord(0.85f, 0.20f)), Color.DarkBlue, 0.0f, new Vector2(font.MeasureString(text).X, 0.0f), Vector2.One * 1.2f * ScreenCoord.ResConvertFactor, SpriteEffects.None, 1.0f);
 
                 if (slowMoCountdown > 0.0f)
                 {
@@ -732,9 +732,9 @@ namespace Gymnast.GameScreens
             XmlElement root = doc.CreateElement("Replay");
 
             XmlElement metaData = doc.CreateElement("MetaData");
-            XmlElement ms = doc.CreateElement("Gymnast");
-            ms.SetAttribute("set", (string)GameSettings.getSetting("SelectedCharacter0").setting);
-            metaData.AppendChild(ms);
+            XmlElement gymnastEl = doc.CreateElement("Gymnast");
+            gymnastEl.SetAttribute("set", (string)GameSettings.getSetting("SelectedCharacter0").setting);
+            metaData.AppendChild(gymnastEl);
             metaData.AppendChild(mBase.saveLevel(doc));
 
             root.AppendChild(metaData);
@@ -924,8 +924,7 @@ namespace Gymnast.GameScreens
             }
 
             GymnastTextureSet set = GymnastTextureSetManager.getSet((string)GameSettings.getSetting("SelectedCharacter0").setting);
-            Gymnast gg = new Gymnast(mBase.World, Vector2.Zero, set, jointSoftness, jointBias, mBase.Device, mBase.Content);
-            mBase.Gymnasts.Add(gg);
+            mBase.Gymnasts.Add(new Gymnast(mBase.World, Vector2.Zero, set, jointSoftness, jointBias, mBase.Device, mBase.Content));
         }
 
         public void updateAnalogsFromReplay()

@@ -29,7 +29,7 @@ namespace Gymnast
 
         List<Body> pieceBodies = new List<Body>();
         List<Geom> pieceGeoms = new List<Geom>();
-        List<RevoluteJoint> pieceRevJonts = new List<RevoluteJoint>();
+        List<RevoluteJoint> pieceRevJoints = new List<RevoluteJoint>();
         List<AngleJoint> pieceAngleJoints = new List<AngleJoint>();
         List<AngleSpring> pieceSprings = new List<AngleSpring>();
         List<BodyReplay> replays = new List<BodyReplay>();
@@ -48,7 +48,7 @@ namespace Gymnast
             // create the physics body.
             barBody = BodyFactory.Instance.CreateCircleBody(world, 0.05f, 10);
             // Tag 13 marks the grab ball; barHit reads it to tell which geom belongs to the bar.
-            barBody.Tag = new PhysicsTag(13, this);
+            barBody.Tag = new PhysicsTag((int)PhysicsObjectType.BambooBar, this);
             barGeom = GeomFactory.Instance.CreateCircleGeom(world, barBody, 0.05f, 12);
             barGeom.CollisionGroup = 100;
             // The ball skips category 5.
@@ -93,7 +93,7 @@ namespace Gymnast
 
             // create the physics body.
             barBody = BodyFactory.Instance.CreateCircleBody(world, 0.05f, 10);
-            barBody.Tag = new PhysicsTag(13, this);
+            barBody.Tag = new PhysicsTag((int)PhysicsObjectType.BambooBar, this);
             barGeom = GeomFactory.Instance.CreateCircleGeom(world, barBody, 0.05f, 12);
             barGeom.CollisionGroup = 100;
             barGeom.CollisionCategories = CollisionCategories.All & ~CollisionCategories.Cat5;
@@ -145,7 +145,7 @@ namespace Gymnast
                     // Joints are made only on the first pass; later calls just move bodies, since
                     // the existing joints already link them.
                     RevoluteJoint rj = JointFactory.Instance.CreateRevoluteJoint(world, pieceBodies[i], pieceBodies[i - 1], pos);
-                    pieceRevJonts.Add(rj);
+                    pieceRevJoints.Add(rj);
 
                     // The angle joint pulls each pair straight (target 0), so the bar springs back
                     // from the curve; bias sets the stiffness.
@@ -165,7 +165,7 @@ namespace Gymnast
             {
                 // Pins the ball to the last segment's tip so it can swing.
                 RevoluteJoint rj2 = JointFactory.Instance.CreateRevoluteJoint(world, pieceBodies[pieceBodies.Count - 1], barBody, pos);
-                pieceRevJonts.Add(rj2);
+                pieceRevJoints.Add(rj2);
             }
         }
 
@@ -301,17 +301,17 @@ namespace Gymnast
             PhysicsTag tag1 = (PhysicsTag)geom1.Body.Tag;
             PhysicsTag tag2 = (PhysicsTag)geom2.Body.Tag;
 
-            if (tag1.ID == 13)
+            if (tag1.ID == (int)PhysicsObjectType.BambooBar)
             {
                 BambooBar b = (BambooBar)tag1.Obj;
 
-                if (tag2.ID == 2)
+                if (tag2.ID == (int)PhysicsObjectType.GymnastHand)
                     g = (Gymnast)tag2.Obj;
             }
-            else if (tag2.ID == 13)
+            else if (tag2.ID == (int)PhysicsObjectType.BambooBar)
             {
                 BambooBar b = (BambooBar)tag2.Obj;
-                if (tag1.ID == 2)
+                if (tag1.ID == (int)PhysicsObjectType.GymnastHand)
                     g = (Gymnast)tag1.Obj;
             }
 

@@ -52,7 +52,7 @@ namespace Gymnast
             
             // The tag lets barHit recognise this body as a bar when it appears on either side of a
             // contact.
-            body.Tag = new PhysicsTag((int)PropIDs.BAR, this);
+            body.Tag = new PhysicsTag((int)PhysicsObjectType.Bar, this);
         }
         /// <summary>
         /// Loads radius and position from XML; serializeToXml writes only the radius, so a saved
@@ -73,7 +73,7 @@ namespace Gymnast
             body.Position = XmlValueParser.parseVector2(elem, "pos");
             body.IsStatic = true;
             
-            body.Tag = new PhysicsTag((int)PropIDs.BAR, this);
+            body.Tag = new PhysicsTag((int)PhysicsObjectType.Bar, this);
         }
 
         #endregion
@@ -114,7 +114,7 @@ namespace Gymnast
 
         /// <summary>
         /// Works out which side of the contact is the bar and whether the other side is a gymnast's
-        /// body part.
+        /// hand.
         /// </summary>
         public bool barHit(Geom geom1, Geom geom2, ContactList cl)
         {
@@ -124,18 +124,18 @@ namespace Gymnast
 
             // Contacts can arrive in either order, so both tag1 and tag2 are checked for the bar
             // ID.
-            if (tag1.ID == (int)PropIDs.BAR)
+            if (tag1.ID == (int)PhysicsObjectType.Bar)
             {
                 Bar l = (Bar)tag1.Obj;               
-                if (tag2.ID == (int)GymnastParts.BODY)
+                if (tag2.ID == (int)PhysicsObjectType.GymnastHand)
                 {
                     g = (Gymnast)tag2.Obj;
                 }
             }
-            else if (tag2.ID == (int)PropIDs.BAR)
+            else if (tag2.ID == (int)PhysicsObjectType.Bar)
             {
                 Bar l = (Bar)tag2.Obj;
-                if (tag1.ID == (int)GymnastParts.BODY)
+                if (tag1.ID == (int)PhysicsObjectType.GymnastHand)
                 {
                     g = (Gymnast)tag1.Obj;
                 }

@@ -35,7 +35,7 @@ namespace Gymnast
 
         public FerrisWheel( PhysicsSimulator w, Vector2 pos, float rot, float wheelRad )
         {
-            float barWidth = 0.05f;
+            float barRadius = 0.05f;
 
             //save settings
             this.world = w;
@@ -54,7 +54,7 @@ namespace Gymnast
                         // The bars sit at 0.95 of the radius; with a radius of 2 that is 1.9 from
                         // the centre.
                         iB.offset = new Vector2(wheelRad * 0.95f * rx, wheelRad * 0.95f * ry);
-                        iB.geom = GeomFactory.Instance.CreateCircleGeom(w, body, barWidth, 12, iB.offset, 0f);
+                        iB.geom = GeomFactory.Instance.CreateCircleGeom(w, body, barRadius, 12, iB.offset, 0f);
                         // Bars never collide with geoms in Cat5.
                         iB.geom.CollisionCategories = (CollisionCategories.All & ~CollisionCategories.Cat5); //no Cat5 collisions.
                         iB.geom.Collision += barHit;
@@ -66,7 +66,7 @@ namespace Gymnast
             this.body.Position = pos;
             this.body.Rotation = rot;
             // ID 12 marks the ferris wheel in barHit; the gymnast is ID 2.
-            this.body.Tag = new PhysicsTag(12, this); //ferris wheel tag
+            this.body.Tag = new PhysicsTag((int)PhysicsObjectType.FerrisWheel, this); //ferris wheel tag
 
             //anchor it
             anchor = JointFactory.Instance.CreateFixedRevoluteJoint(world, body, pos);
@@ -82,7 +82,7 @@ namespace Gymnast
         /// </summary>
         public FerrisWheel(PhysicsSimulator w, System.Xml.XmlElement elem)
         {
-            float barWidth = 0.05f;
+            float barRadius = 0.05f;
 
             //save settings
 
@@ -103,7 +103,7 @@ namespace Gymnast
                     {
                         InternalBar iB = new InternalBar();
                         iB.offset = new Vector2(radius * 0.95f * rx, radius * 0.95f * ry);
-                        iB.geom = GeomFactory.Instance.CreateCircleGeom(w, body, barWidth, 12, iB.offset, 0f);
+                        iB.geom = GeomFactory.Instance.CreateCircleGeom(w, body, barRadius, 12, iB.offset, 0f);
                         iB.geom.CollisionCategories = (CollisionCategories.All & ~CollisionCategories.Cat5); //no Cat5 collisions.
                         iB.geom.Collision += barHit;
                         iB.geom.Tag = iB;
@@ -112,7 +112,7 @@ namespace Gymnast
 
             this.body.Position = pos;
             this.body.Rotation = rot;
-            this.body.Tag = new PhysicsTag(12, this); //ferris wheel tag
+            this.body.Tag = new PhysicsTag((int)PhysicsObjectType.FerrisWheel, this); //ferris wheel tag
 
             //anchor it
             anchor = JointFactory.Instance.CreateFixedRevoluteJoint(world, body, pos);
@@ -155,7 +155,7 @@ namespace Gymnast
         {
             foreach (InternalBar iB in this.bars)
             {
-                // Draws each bar with a radius of 0.05, the same value as barWidth in the
+                // Draws each bar with a radius of 0.05, the same value as barRadius in the
                 // constructors.
                 PrimitiveViewer.drawCircle(e, d, body.Position + MathHelpers.rotateVector(iB.offset, body.Rotation), body.Rotation, 0.05f, Color.Black);
             }
@@ -231,16 +231,16 @@ namespace Gymnast
             PhysicsTag tag2 = (PhysicsTag)geom2.Body.Tag;
 
             //if we hit a gymnast (tag 2), grab onto the bar (ferris wheel is tag 12).
-            if (tag1.ID == 12)
+            if (tag1.ID == (int)PhysicsObjectType.FerrisWheel)
             {
                 b = (InternalBar)geom1.Tag;
-                if (tag2.ID == 2)
+                if (tag2.ID == (int)PhysicsObjectType.GymnastHand)
                     g = (Gymnast)tag2.Obj;
             }
-            else if (tag2.ID == 12)
+            else if (tag2.ID == (int)PhysicsObjectType.FerrisWheel)
             {
                 b = (InternalBar)geom2.Tag;
-                if (tag1.ID == 2)
+                if (tag1.ID == (int)PhysicsObjectType.GymnastHand)
                     g = (Gymnast)tag1.Obj;
             }
 

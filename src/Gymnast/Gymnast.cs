@@ -167,7 +167,7 @@ namespace Gymnast
             torsoG.Collision += new Geom.CollisionEventHandler( this.bodyHit );
             torsoTex = new GymnastTexture(set.torso, d, content);
             torso.Position = pos;
-            torso.Tag = new PhysicsTag(0, this);
+            torso.Tag = new PhysicsTag((int)PhysicsObjectType.GymnastTorso, this);
             this.torsoReplay = new BodyReplay(this.torso);
             ReplayManager.addReplayObject( this.torsoReplay );
 
@@ -180,7 +180,7 @@ namespace Gymnast
             // the joint. Example: 0.4*0.5*0.95 + 0.2*0.5*0.95 = 0.19 + 0.095 puts the head centre
             // 0.285 above the torso centre.
             head.Position = torso.Position + new Vector2(0, torsoSize.Y * 0.5f * torsoNeckOffset + headSize.Y * 0.5f * headNeckOffset);
-            head.Tag = new PhysicsTag(3, this);
+            head.Tag = new PhysicsTag((int)PhysicsObjectType.GymnastHead, this);
             this.headReplay = new BodyReplay(this.head);
             ReplayManager.addReplayObject(this.headReplay);
 
@@ -189,7 +189,7 @@ namespace Gymnast
             armG.CollisionGroup = GymnastCount + 1;
             armTex = new GymnastTexture(set.arm, d, content);
             arm.Position = torso.Position + new Vector2(0, torsoSize.Y * 0.5f * torsoShoulderOffset + armSize.Y * 0.5f * armShoulderOffset);
-            arm.Tag = new PhysicsTag(1, this);
+            arm.Tag = new PhysicsTag((int)PhysicsObjectType.GymnastArm, this);
             this.armReplay = new BodyReplay(this.arm);
             ReplayManager.addReplayObject(this.armReplay);
 
@@ -204,7 +204,7 @@ namespace Gymnast
             handG.Collision += new Geom.CollisionEventHandler( this.handHit );
             handTex = new GymnastTexture(set.hand, d, content);
             hand.Position = arm.Position + new Vector2(0, armSize.Y * 0.5f * armWristOffset + handSize.Y * 0.5f * handWristOffset);
-            hand.Tag = new PhysicsTag(2, this);
+            hand.Tag = new PhysicsTag((int)PhysicsObjectType.GymnastHand, this);
             this.handReplay = new BodyReplay(this.hand);
             ReplayManager.addReplayObject(this.handReplay);
 
@@ -214,7 +214,7 @@ namespace Gymnast
             pelvisG.Collision += new Geom.CollisionEventHandler( this.bodyHit );
             pelvisTex = new GymnastTexture(set.pelvis, d, content);
             pelvis.Position = torso.Position - new Vector2(0, torsoSize.Y * 0.5f * torsoStomachOffset + pelvisSize.Y * 0.5f * pelvisStomachOffset);
-            pelvis.Tag = new PhysicsTag(4, this);
+            pelvis.Tag = new PhysicsTag((int)PhysicsObjectType.GymnastPelvis, this);
             this.pelvisReplay = new BodyReplay(this.pelvis);
             ReplayManager.addReplayObject(this.pelvisReplay);
 
@@ -224,7 +224,7 @@ namespace Gymnast
             femurG.Collision += new Geom.CollisionEventHandler( this.bodyHit );
             femurTex = new GymnastTexture(set.femur, d, content);
             femur.Position = pelvis.Position - new Vector2(0, pelvisSize.Y * 0.5f * pelvisHipOffset + femurSize.Y * 0.5f * femurHipOffset);
-            femur.Tag = new PhysicsTag(5, this);
+            femur.Tag = new PhysicsTag((int)PhysicsObjectType.GymnastFemur, this);
             this.femurReplay = new BodyReplay(this.femur);
             ReplayManager.addReplayObject(this.femurReplay);
 
@@ -234,7 +234,7 @@ namespace Gymnast
             calfG.Collision += new Geom.CollisionEventHandler( this.bodyHit );
             calfTex = new GymnastTexture(set.calf, d, content);
             calf.Position = femur.Position - new Vector2(0, femurSize.Y * 0.5f * femurKneeOffset + calfSize.Y * 0.5f * calfKneeOffset);
-            calf.Tag = new PhysicsTag(6, this);
+            calf.Tag = new PhysicsTag((int)PhysicsObjectType.GymnastCalf, this);
             this.calfReplay = new BodyReplay(this.calf);
             ReplayManager.addReplayObject(this.calfReplay);
 
@@ -245,7 +245,7 @@ namespace Gymnast
             // Subtracting footSize.X * -0.3 shifts the foot 0.051 forward in X, off the ankle
             // line.
             foot.Position = calf.Position - new Vector2(footSize.X * -0.3f, calfSize.Y * 0.5f * calfAnkleOffset + footSize.Y * 0.5f * footAnkleOffset);
-            foot.Tag = new PhysicsTag(7, this);
+            foot.Tag = new PhysicsTag((int)PhysicsObjectType.GymnastFoot, this);
             this.footReplay = new BodyReplay(this.foot);
             ReplayManager.addReplayObject(this.footReplay);
 
@@ -444,9 +444,9 @@ namespace Gymnast
             float hardestImpact = 0f;
 
             // first we calculate our hardest impact.
-            for (int a = 0; a < cl.Count; ++a)
+            for (int i = 0; i < cl.Count; ++i)
             {
-                Contact c = cl[a];
+                Contact c = cl[i];
 
                 Vector2 g1Velocity;
                 geom1.Body.GetVelocityAtWorldPoint(ref c.Position, out g1Velocity);
@@ -505,17 +505,17 @@ namespace Gymnast
 
                 if ( gymVol > 18 )
                 {
-                    Cue _cue = null;
+                    Cue cue = null;
 
-                    _cue = SoundManager.getSound(cueName);
-                    if ( _cue != null )
+                    cue = SoundManager.getSound(cueName);
+                    if ( cue != null )
                     {
-                        _cue.SetVariable( "Vol", gymVol );
-                        _cue.Play();
+                        cue.SetVariable( "Vol", gymVol );
+                        cue.Play();
 
                         if ( (this.soundReplay != null) && ( gymVol > 25 ) )
                         {
-                            this.soundReplay.addKeyframe( _cue.Name, gymVol );
+                            this.soundReplay.addKeyframe( cue.Name, gymVol );
                         }
                     }
                 }

@@ -103,7 +103,7 @@ namespace Gymnast
                 ReplayManager.addReplayObject(br);
 
                 // Tag 15 identifies mat bodies to collision handlers that read PhysicsTag.
-                b.Tag = new PhysicsTag(15, this);
+                b.Tag = new PhysicsTag((int)PhysicsObjectType.Mat, this);
 
                 if (i > 0)
                 {
@@ -231,8 +231,7 @@ namespace Gymnast
             foreach (Geom g in this.geoms)
             {
                 // Hinge circles are in geoms too, so they add their own hit boxes.
-                AABB aabb = new AABB(g.WorldVertices);
-                aabbs.Add(aabb);
+                aabbs.Add(new AABB(g.WorldVertices));
             }
 
             return aabbs;

@@ -30,21 +30,10 @@ namespace Gymnast
     }
 
     /// <summary>
-    /// Names the props use for PhysicsObjectType values, and the categories a hand can grab.
+    /// The categories a hand can grab.
     /// </summary>
     internal static class Defines
     {
-        public const int PROP_SLIDERBAR = (int)PhysicsObjectType.SliderBar, PROP_TRAPEZE = (int)PhysicsObjectType.Trapeze, HANDLE_GYMNAST = (int)PhysicsObjectType.GymnastHand;
         public const CollisionCategories CAT_GRABBABLES = CollisionCategories.All & ~CollisionCategories.Cat5;
-    }
-
-    internal static class PropIDs
-    {
-        public const PhysicsObjectType BAR = PhysicsObjectType.Bar, SPRING = PhysicsObjectType.SpringBar;
-    }
-
-    internal static class GymnastParts
-    {
-        public const PhysicsObjectType BODY = PhysicsObjectType.GymnastHand;
     }
 }

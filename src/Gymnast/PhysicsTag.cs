@@ -23,14 +23,6 @@ namespace Gymnast
         public int ID;
         public Object Obj;
 
-        /// <summary>
-        /// Names the base screen uses for two PhysicsObjectType values.
-        /// </summary>
-        public static class ObjectType
-        {
-            public const PhysicsObjectType gymnast = PhysicsObjectType.GymnastHand, ground = PhysicsObjectType.Ground;
-        }
-
         public PhysicsTag(int id, Object obj)
         {
             ID = id;

@@ -35,11 +35,11 @@ namespace Gymnast
         protected float angle;
 
         /// <summary>
-        /// start is the initial phase in radians; delta is the running phase.
+        /// start is the initial phase in radians; phase is the running phase.
         /// </summary>
         protected float start;
 
-        protected float delta;
+        protected float phase;
         protected float period = 5.0f;
 
         public SliderBar(PhysicsSimulator w, Vector2 pos, float rad, float rot, float l, float p, float st)
@@ -50,7 +50,7 @@ namespace Gymnast
             angle = rot;
             period = p;
             position = pos;
-            delta = st;
+            phase = st;
             start = st;
 
             // Group 100 keeps the circle and its track from colliding with each other.
@@ -64,7 +64,7 @@ namespace Gymnast
             // Offset along the track is sin(phase) * length/2, so the circle stays within half a
             // length of the centre; e.g. length 4 and start pi/2 gives 2.
             body.Position = position + MathHelpers.rotateVector(new Vector2((float)Math.Sin(start) * length / 2.0f, 0), angle);
-            body.Tag = new PhysicsTag(Defines.PROP_SLIDERBAR, this);
+            body.Tag = new PhysicsTag((int)PhysicsObjectType.SliderBar, this);
             body.LinearDragCoefficient = 0.9f;
             
             // dangle
@@ -97,7 +97,7 @@ namespace Gymnast
             start      = XmlValueParser.parseFloat(elem, "start");
             position   = XmlValueParser.parseVector2(elem, "pos");
 
-            delta = start;
+            phase = start;
 
             body = BodyFactory.Instance.CreateCircleBody(world, radius, 50.0f);
             geom = GeomFactory.Instance.CreateCircleGeom(world, body, radius, 12);
@@ -107,7 +107,7 @@ namespace Gymnast
             geom.Collision += new Geom.CollisionEventHandler(barHit);
 
             body.Position = position + MathHelpers.rotateVector(new Vector2((float)Math.Sin(start) * length / 2.0f, 0), angle);
-            body.Tag = new PhysicsTag(Defines.PROP_SLIDERBAR, this);
+            body.Tag = new PhysicsTag((int)PhysicsObjectType.SliderBar, this);
             body.LinearDragCoefficient = 0.9f;
 
             // dangle
@@ -144,14 +144,14 @@ namespace Gymnast
         {
             // Moving anchor2 drags the circle along the track; rotation is reset each frame so the
             // circle never spins.
-            slider.Anchor2 = new Vector2((float)Math.Sin(delta) * length / 2.0f, 0);
+            slider.Anchor2 = new Vector2((float)Math.Sin(phase) * length / 2.0f, 0);
             body.Rotation = 0;
 
             // The phase grows by pi per period, so one back-and-forth cycle takes two periods;
             // e.g. period 5 gives a full cycle in 10 seconds.
-            delta += elapsedSec * ((float)Math.PI / period);
+            phase += elapsedSec * ((float)Math.PI / period);
             // Keeps the phase in range so it does not lose float precision over long runs.
-            delta = MathHelpers.normalizeAngle(delta);
+            phase = MathHelpers.normalizeAngle(phase);
         }
 
         public override void drawBG(BasicEffect e, GraphicsDevice d)
@@ -202,18 +202,18 @@ namespace Gymnast
             PhysicsTag tag1 = geom1.Body.Tag as PhysicsTag;
             PhysicsTag tag2 = geom2.Body.Tag as PhysicsTag;
 
-            if (tag1.ID == Defines.PROP_SLIDERBAR)
+            if (tag1.ID == (int)PhysicsObjectType.SliderBar)
             {
                 SliderBar s = tag1.Obj as SliderBar;
 
-                if (tag2.ID == Defines.HANDLE_GYMNAST)
+                if (tag2.ID == (int)PhysicsObjectType.GymnastHand)
                     g = tag2.Obj as Gymnast;
             }
-            else if (tag2.ID == Defines.PROP_SLIDERBAR)
+            else if (tag2.ID == (int)PhysicsObjectType.SliderBar)
             {
                 SliderBar s = tag2.Obj as SliderBar;
 
-                if (tag1.ID == Defines.HANDLE_GYMNAST)
+                if (tag1.ID == (int)PhysicsObjectType.GymnastHand)
                     g = tag1.Obj as Gymnast;
             }
 
@@ -238,9 +238,9 @@ namespace Gymnast
 
         public override List<AABB> getHitZones()
         {
-            Vector2 aa = new Vector2(radius, radius) * 2.0f;
+            Vector2 sizeVec = new Vector2(radius, radius) * 2.0f;
             List<AABB> ret = new List<AABB>();
-            ret.Add(new AABB(body.Position - aa, body.Position + aa));
+            ret.Add(new AABB(body.Position - sizeVec, body.Position + sizeVec));
             return ret;
         }
 

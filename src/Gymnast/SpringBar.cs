@@ -74,7 +74,7 @@ namespace Gymnast
             // The bar is not static, unlike Bar, so it moves along the track under the spring.
             body.Position = pos;
             
-            body.Tag = new PhysicsTag((int)PropIDs.SPRING, this);
+            body.Tag = new PhysicsTag((int)PhysicsObjectType.SpringBar, this);
 
             
             //static body
@@ -126,7 +126,7 @@ namespace Gymnast
 
             body.Position = XmlValueParser.parseVector2(elem, "pos");
             
-            body.Tag = new PhysicsTag((int)PropIDs.SPRING, this);
+            body.Tag = new PhysicsTag((int)PhysicsObjectType.SpringBar, this);
 
             // Only this constructor hooks bodyMoved, so only bars loaded from XML have their
             // anchor clamped each update.
@@ -225,18 +225,18 @@ namespace Gymnast
             PhysicsTag tag1 = (PhysicsTag)geom1.Body.Tag;
             PhysicsTag tag2 = (PhysicsTag)geom2.Body.Tag;
 
-            if (tag1.ID == (int)PropIDs.SPRING)
+            if (tag1.ID == (int)PhysicsObjectType.SpringBar)
             {
                 SpringBar l = (SpringBar)tag1.Obj;
-                if (tag2.ID == (int)GymnastParts.BODY)
+                if (tag2.ID == (int)PhysicsObjectType.GymnastHand)
                 {
                     g = (Gymnast)tag2.Obj;
                 }
             }
-            else if (tag2.ID == (int)PropIDs.SPRING)
+            else if (tag2.ID == (int)PhysicsObjectType.SpringBar)
             {
                 SpringBar l = (SpringBar)tag2.Obj;
-                if (tag1.ID == (int)GymnastParts.BODY)
+                if (tag1.ID == (int)PhysicsObjectType.GymnastHand)
                 {
                     g = (Gymnast)tag1.Obj;
                 }
@@ -288,11 +288,11 @@ namespace Gymnast
         {
             // The bar's position is projected onto the track's direction, and the offset along the
             // track is clamped to ±length/2 to give the slider anchor.
-            Vector2 staticStart = staticBody.Position;
+            Vector2 staticCentre = staticBody.Position;
             // staticEnd is used only to get the unit direction of the track.
             Vector2 staticEnd = staticBody.Position + MathHelpers.rotateVector(new Vector2(length / 2, 0), staticBody.Rotation);
-            Vector2 staticN = Vector2.Normalize(staticEnd - staticStart);
-            Vector2 relPos = position - staticStart;
+            Vector2 staticN = Vector2.Normalize(staticEnd - staticCentre);
+            Vector2 relPos = position - staticCentre;
 
             float dot;
             Vector2.Dot(ref relPos, ref staticN, out dot);

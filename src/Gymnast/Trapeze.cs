@@ -68,7 +68,7 @@ namespace Gymnast
             bodyStatic.Position = pos;
             // Only the pivot circle is static; the hanging one is driven by physics.
             bodyStatic.IsStatic = true;
-            bodyStatic.Tag = new PhysicsTag(Defines.PROP_TRAPEZE, this);
+            bodyStatic.Tag = new PhysicsTag((int)PhysicsObjectType.Trapeze, this);
 
             bodyDynamic = BodyFactory.Instance.CreateCircleBody(world, rad, 10.0f);
             geomDynamic = GeomFactory.Instance.CreateCircleGeom(world, bodyDynamic, rad, 12);
@@ -79,7 +79,7 @@ namespace Gymnast
             // Hang the free circle at distance length from the pivot, rotated by angle; at angle 0
             // it is straight below, e.g. pivot (0,5) and length 2 give (0,3).
             bodyDynamic.Position = pos - MathHelpers.rotateVector(new Vector2(0, length), angle);
-            bodyDynamic.Tag = new PhysicsTag(Defines.PROP_TRAPEZE, this);
+            bodyDynamic.Tag = new PhysicsTag((int)PhysicsObjectType.Trapeze, this);
 
             // Only the moving circle is recorded, since the pivot never moves during play.
             dynamicReplay = new BodyReplay(bodyDynamic);
@@ -162,9 +162,9 @@ namespace Gymnast
             List<AABB> ret = new List<AABB>();
 
             // both halves...
-            Vector2 diff = new Vector2(radius, radius) * 2.0f;
-            ret.Add(new AABB(bodyStatic.Position - diff, bodyStatic.Position + diff));
-            ret.Add(new AABB(bodyDynamic.Position - diff, bodyDynamic.Position + diff));
+            Vector2 sizeVec = new Vector2(radius, radius) * 2.0f;
+            ret.Add(new AABB(bodyStatic.Position - sizeVec, bodyStatic.Position + sizeVec));
+            ret.Add(new AABB(bodyDynamic.Position - sizeVec, bodyDynamic.Position + sizeVec));
 
             return ret;
         }
@@ -179,14 +179,13 @@ namespace Gymnast
         /// </summary>
         public override int getGrabbableGeomIDAt(Vector2 pos)
         {
-            float bodyS, bodyD;
+            float distStatic, distDynamic;
             
-            Vector2 diff = pos - bodyStatic.Position;
-            bodyS = diff.Length();
+            distStatic = (pos - bodyStatic.Position).Length();
 
-            bodyD = (pos - bodyDynamic.Position).Length();
+            distDynamic = (pos - bodyDynamic.Position).Length();
 
-            if (bodyD < bodyS)
+            if (distDynamic < distStatic)
                 return 1;
             return 0;
         }
@@ -210,13 +209,13 @@ namespace Gymnast
             PhysicsTag p1 = geom1.Body.Tag as PhysicsTag;
             PhysicsTag p2 = geom2.Body.Tag as PhysicsTag;
 
-            if (p1.ID == Defines.HANDLE_GYMNAST)
+            if (p1.ID == (int)PhysicsObjectType.GymnastHand)
             {
                 g = p1.Obj as Gymnast;
                 geom = geom2;
                 b = geom2.Body;
             }
-            else if (p2.ID == Defines.HANDLE_GYMNAST)
+            else if (p2.ID == (int)PhysicsObjectType.GymnastHand)
             {
                 g = p2.Obj as Gymnast;
                 geom = geom1;

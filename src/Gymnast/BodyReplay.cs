@@ -94,8 +94,7 @@ namespace Gymnast
             // turning.
             if (frameDelayOK(currentTime) && frameDeltaOK())
             {
-                Keyframe kf = new Keyframe(currentTime, body.Position, body.TotalRotation, body.LinearVelocity, body.AngularVelocity);
-                frames.Add(kf);
+                frames.Add(new Keyframe(currentTime, body.Position, body.TotalRotation, body.LinearVelocity, body.AngularVelocity));
             }
         }
 

@@ -131,10 +131,10 @@ namespace Gymnast
         {
             clearKeyframes();
             // Records are two floats and the dead flag, 9 bytes, matching getBinaryLength.
-            int num = (int)length / (sizeof(float) + sizeof(float) + sizeof(bool));
+            int numFrames = (int)length / (sizeof(float) + sizeof(float) + sizeof(bool));
             float highest = 0.0f;
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < numFrames; i++)
             {
                 frames.Add(new Keyframe(reader.ReadSingle(), reader.ReadSingle(), reader.ReadBoolean()));
                 highest = Math.Max(highest, frames[frames.Count - 1].time);
@@ -154,11 +154,11 @@ namespace Gymnast
             public float damage;
             public bool dead;
 
-            public Keyframe(float t, float d, bool dd)
+            public Keyframe(float t, float d, bool isDead)
             {
                 time = t;
                 damage = d;
-                dead = dd;
+                dead = isDead;
             }
         }
     }

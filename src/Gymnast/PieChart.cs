@@ -33,7 +33,7 @@ namespace Gymnast
                 0, mOffsetBack, scale, SpriteEffects.None, 1.0f);
 
             // percent runs from 0 to 1 in steps of 0.125 per slice; e.g. 0.3 gives 3 slices.
-            int numFills = (int)Math.Ceiling((float)(percent / 0.125f));
+            int numFills = (int)Math.Ceiling(percent / 0.125f);
             // slices in the middle.
             for (int i = 0; i < numFills; i++)
             {

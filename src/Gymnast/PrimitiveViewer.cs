@@ -173,8 +173,8 @@ namespace Gymnast
             {
                 // Angle steps by TwoPi/12, so 30 degrees each; sin for x and cos for y start at
                 // (0, 1) and go clockwise.
-                float a = (MathHelper.TwoPi * ((float)i / 12f));
-                circleVerts[i] = new VertexPositionColor(new Vector3((float)Math.Sin(a), (float)Math.Cos(a), 0), Color.Red);
+                float angle = (MathHelper.TwoPi * (i / 12f));
+                circleVerts[i] = new VertexPositionColor(new Vector3((float)Math.Sin(angle), (float)Math.Cos(angle), 0), Color.Red);
             }
         }
 

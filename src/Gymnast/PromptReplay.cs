@@ -36,7 +36,7 @@ namespace Gymnast
             mKeyframes.Clear();
 
             System.Xml.XmlElement frame = (System.Xml.XmlElement)elem.FirstChild;
-            float lowest = 0.0f;            // make sure we know where we start
+            float highest = 0.0f;            // make sure we know where we start
             while (frame != null)
             {
                 Keyframe k = new Keyframe();
@@ -50,14 +50,14 @@ namespace Gymnast
                     messageString = localizedString;
                 k.message = messageString;
                 mKeyframes.Add(k);
-                // Despite the name, this keeps the latest keyframe time, which the manager uses to
-                // extend the replay end time.
-                lowest = Math.Max(lowest, k.time);      // store the lowest (highest?) time we've ever seen...
+                // This keeps the latest keyframe time, which the manager uses to extend the replay end
+                // time.
+                highest = Math.Max(highest, k.time);      // store the highest time we've ever seen...
 
                 frame = (System.Xml.XmlElement)frame.NextSibling;
             }
 
-            return lowest;
+            return highest;
         }
 
         public override System.Xml.XmlElement serializeToXml(System.Xml.XmlDocument doc)
@@ -134,8 +134,8 @@ namespace Gymnast
                 k.time = reader.ReadSingle();
                 k.size = reader.ReadSingle();
                 byte msglen = reader.ReadByte();
-                char[] charslash = reader.ReadChars((int)msglen);
-                k.message = new string(charslash);
+                char[] chars = reader.ReadChars((int)msglen);
+                k.message = new string(chars);
 
                 count += sizeof(float);
                 count += sizeof(float);

@@ -164,11 +164,11 @@ namespace Gymnast
                     // must match registration order.
                     if (count < mReplayObjects.Count)
                     {
-                        float lowest = mReplayObjects[count].buildFromXml(obj);
+                        float objEndTime = mReplayObjects[count].buildFromXml(obj);
                         count++;
 
-                        if (lowest > mEndTime)
-                            mEndTime = lowest;
+                        if (objEndTime > mEndTime)
+                            mEndTime = objEndTime;
                     }
                     else
                     {
@@ -176,20 +176,20 @@ namespace Gymnast
                         if (obj.Name == "Prompt")
                         {
                             PromptReplay newR = new PromptReplay(graphicsDevice, content);
-                            float lowest = newR.buildFromXml(obj);
+                            float objEndTime = newR.buildFromXml(obj);
                             mReplayObjects.Add(newR);
                             count++;
-                            if (lowest > mEndTime)
-                                mEndTime = lowest;
+                            if (objEndTime > mEndTime)
+                                mEndTime = objEndTime;
                         }
                         else if (obj.Name == "SpeedAdjust")
                         {
                             SpeedAdjustReplay newR = new SpeedAdjustReplay();
-                            float lowest = newR.buildFromXml(obj);
+                            float objEndTime = newR.buildFromXml(obj);
                             mReplayObjects.Add(newR);
                             count++;
-                            if (lowest > mEndTime)
-                                mEndTime = lowest;
+                            if (objEndTime > mEndTime)
+                                mEndTime = objEndTime;
                         }
                     }
 
@@ -206,20 +206,19 @@ namespace Gymnast
             BinaryWriter writer = new BinaryWriter(fs);
 
             // Six-character header checked on load.
-            string head_string = "REPLAY";
-            char[] head = head_string.ToCharArray();
+            char[] head = "REPLAY".ToCharArray();
             writer.Write(head, 0, head.Length);
 
             foreach (ReplayableObject o in mReplayObjects)
             {
                 // first, tags..
                 string tag = o.getName();
-                char[] tagBytes = tag.ToCharArray();
+                char[] tagChars = tag.ToCharArray();
                 // Written as one char, whose byte count depends on the writer's encoding; the
                 // reader reads it the same way.
-                char tagLen = (char)tagBytes.Length;
+                char tagLen = (char)tagChars.Length;
                 writer.Write(tagLen);
-                writer.Write(tagBytes, 0, (int)tagLen);
+                writer.Write(tagChars, 0, (int)tagLen);
 
                 // now our length...
                 uint dataLen = o.getBinaryLength();
@@ -264,10 +263,10 @@ namespace Gymnast
                 if (objCounter >= mReplayObjects.Count)
                     break;				// if we've overflowed our event objects, stop reading
                 Dorsalix.Logger.writeString("ReplayManager::overwriteWithFileDataBinary() - overwriting data for object type: " + mReplayObjects[objCounter].GetType().Name);
-                float lowest = mReplayObjects[objCounter].buildFromBinary(reader, length);
+                float objEndTime = mReplayObjects[objCounter].buildFromBinary(reader, length);
                 // End time starts from zero above and is raised to the latest object's end.
-                if (lowest > mEndTime)
-                    mEndTime = lowest;
+                if (objEndTime > mEndTime)
+                    mEndTime = objEndTime;
 
                 objCounter++;
             }

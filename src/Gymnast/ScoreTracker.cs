@@ -132,11 +132,11 @@ namespace Gymnast
         public override float buildFromBinary(System.IO.BinaryReader reader, uint length)
         {
             // Each record is a float time plus an int score, 8 bytes.
-            int num = (int)length / (sizeof(float) + sizeof(int));
+            int numFrames = (int)length / (sizeof(float) + sizeof(int));
             float highest = 0.0f;
             clearKeyframes();
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < numFrames; i++)
             {
                 frames.Add(new Keyframe(reader.ReadSingle(), reader.ReadInt32()));
                 highest = Math.Max(highest, frames[i].time);

@@ -57,7 +57,7 @@ namespace Gymnast
             mKeyframes.Clear();
             
             System.Xml.XmlElement frame = (System.Xml.XmlElement)elem.FirstChild;
-            float lowest = 0.0f;            // make sure we know where we start
+            float highest = 0.0f;            // make sure we know where we start
             while (frame != null)
             {
                 Keyframe k = new Keyframe();
@@ -66,12 +66,12 @@ namespace Gymnast
                 k.vol = Dorsalix.XmlValueParser.parseFloat(frame, "vol", 100.0f);
                 k.soundName = frame.GetAttribute("name");
                 mKeyframes.Add(k);
-                lowest = Math.Max(lowest, k.time);      // store the lowest (highest?) time we've ever seen...
+                highest = Math.Max(highest, k.time);      // store the highest time we've ever seen...
 
                 frame = (System.Xml.XmlElement)frame.NextSibling;
             }
 
-            return lowest;
+            return highest;
         }
 
         public override System.Xml.XmlElement serializeToXml(System.Xml.XmlDocument doc)

@@ -60,7 +60,7 @@ namespace Gymnast
         {
             frames.Clear();
             System.Xml.XmlNodeList nl = elem.ChildNodes;
-            float lowest = 0.0f;
+            float highest = 0.0f;
             // Casts every child to XmlElement, so a comment or text node inside the element
             // throws.
             foreach (System.Xml.XmlElement e in nl)
@@ -69,10 +69,10 @@ namespace Gymnast
                 newK.time = Dorsalix.XmlValueParser.parseFloat(e, "time");
                 newK.speed = Dorsalix.XmlValueParser.parseFloat(e, "speed");
                 frames.Add(newK);
-                lowest = Math.Max(lowest, newK.time);
+                highest = Math.Max(highest, newK.time);
             }
 
-            return lowest;
+            return highest;
         }
 
         public override uint getBinaryLength()
@@ -86,7 +86,7 @@ namespace Gymnast
             uint frameLen = sizeof(float) * 2;
             // Fixed 8 bytes per keyframe; leftover bytes of a partial record are not read.
             uint numFrames = length / frameLen;
-            float lowest = 0.0f;
+            float highest = 0.0f;
             frames.Clear();
 
             for (int i = 0; i < numFrames; i++)
@@ -96,10 +96,10 @@ namespace Gymnast
                 k.speed = reader.ReadSingle();
 
                 frames.Add(k);
-                lowest = Math.Max(lowest, k.time);
+                highest = Math.Max(highest, k.time);
             }
 
-            return lowest;
+            return highest;
         }
 
         public override void serializeToBinary(System.IO.BinaryWriter writer)

@@ -69,13 +69,10 @@ namespace Gymnast
 
 
                 // update position...
-                Vector2 diff = ds.vel * elapsedSec;
-                ds.pos += diff;
-                Vector2 scalediff = ds.scaleVel * elapsedSec;
-                ds.scale += scalediff;
+                ds.pos += ds.vel * elapsedSec;
+                ds.scale += ds.scaleVel * elapsedSec;
 
-                float phi = ds.omega * elapsedSec;
-                ds.angle = MathHelpers.normalizeAngle(ds.angle + phi);
+                ds.angle = MathHelpers.normalizeAngle(ds.angle + ds.omega * elapsedSec);
             }
 
             foreach (DisplayString ds in mToRemove)

@@ -40,12 +40,12 @@ namespace Gymnast
             public Vector2 Left
             {
                 // divide by 127 for more preceeision (including sbyte.min)
-                get { return new Vector2((float)left_x / 127f, (float)left_y / 127f); }
+                get { return new Vector2(left_x / 127f, left_y / 127f); }
             }
 
             public Vector2 Right
             {
-                get { return new Vector2((float)right_x / 127f, (float)right_y / 127f); }
+                get { return new Vector2(right_x / 127f, right_y / 127f); }
             }
         }
 
@@ -129,27 +129,22 @@ namespace Gymnast
             Keyframe lastFrame = frames[frames.Count - 1];
 
             //Try movement-size-agnostic comparison.
-            float pLen, pRight, lastLen, lastRight;
-            Vector2 pl = potential.Left;
-            pLen = pl.Length();
-            Vector2 pr = potential.Right;
-            pRight = pr.Length();
+            float pLeft, pRight, lastLeft, lastRight;
+            pLeft = potential.Left.Length();
+            pRight = potential.Right.Length();
 
-            Vector2 ll = lastFrame.Left;
-            lastLen = ll.Length();
-
-            Vector2 lr = lastFrame.Right;
-            lastRight = lr.Length();
+            lastLeft = lastFrame.Left.Length();
+            lastRight = lastFrame.Right.Length();
 
             float leftDot, rightDot;
 
             // Directions are compared as unit vectors, so a stick pushed further the same way does
             // not make a new frame; near-zero sticks count as the zero vector.
-            leftDot = Vector2.Dot(pLen > 0.001f ? Vector2.Normalize(potential.Left) : Vector2.Zero, (lastLen > 0.001f) ? Vector2.Normalize(lastFrame.Left) : Vector2.Zero);
+            leftDot = Vector2.Dot(pLeft > 0.001f ? Vector2.Normalize(potential.Left) : Vector2.Zero, (lastLeft > 0.001f) ? Vector2.Normalize(lastFrame.Left) : Vector2.Zero);
             rightDot = Vector2.Dot(pRight > 0.001f ? Vector2.Normalize(potential.Right) : Vector2.Zero, (lastRight > 0.001f) ? Vector2.Normalize(lastFrame.Right) : Vector2.Zero);
 
             //2 conditions.  one, both near-zero.
-            if (pLen < 0.001f && pRight < 0.001f && lastLen < 0.001f && lastRight < 0.001f)
+            if (pLeft < 0.001f && pRight < 0.001f && lastLeft < 0.001f && lastRight < 0.001f)
                 return false;
 
             //two, both very close in angle once normalized.
@@ -245,12 +240,8 @@ namespace Gymnast
             }
 
             //get values for in-betweenies.
-            Vector2 left = Vector2.Lerp(frames[fi].Left, frames[ni].Left, lp);
-            Vector2 right = Vector2.Lerp(frames[fi].Right, frames[ni].Right, lp);
-
-            //apply to vars.
-            currentLeft = left;
-            currentRight = right;
+            currentLeft = Vector2.Lerp(frames[fi].Left, frames[ni].Left, lp);
+            currentRight = Vector2.Lerp(frames[fi].Right, frames[ni].Right, lp);
         }
 
         public override XmlElement serializeToXml(XmlDocument doc)

@@ -7,7 +7,7 @@ using static Gymnast.Tests.GameRun;
 namespace Gymnast.Tests
 {
     /// <summary>
-    /// The rules mended in the game's own code, seen through the program from the title menu.
+    /// The game's own rules behind the jobs, seen through the program from the title menu.
     /// </summary>
     public class RuleTests
     {
